@@ -206,6 +206,7 @@ public class StartMenuUI : NetworkBehaviour
             },
         };
         QueryResponse queryResponse =  await LobbyService.Instance.QueryLobbiesAsync();
+        hostLobby = await LobbyService.Instance.CreateLobbyAsync("BCP("+Time.realtimeSinceStartup+")"+queryResponse.Results.Count.ToString(), 6, lobbyOptions);
 
         // A child of NetworkManager named after the player carries the name into the game scene,
         // since NetworkManager persists across scene loads.
@@ -256,6 +257,7 @@ public class StartMenuUI : NetworkBehaviour
         QueryResponse queryResponse =  await LobbyService.Instance.QueryLobbiesAsync();
         // Realtime and lobby count go into the name to make it unlikely to collide.
         Lobby lobby = await LobbyService.Instance.CreateLobbyAsync("BCPp("+Time.realtimeSinceStartup+")"+queryResponse.Results.Count.ToString(), 6, lobbyOptions);
+        hostLobby = lobby;
         Instantiate(new GameObject("Name"), NetworkManager.Singleton.transform).name = NameIF.text;
         RelayServerData relayServerData = new RelayServerData(allocation,"wss");
             NetworkManager.Singleton.GetComponent<UnityTransport>().SetRelayServerData(relayServerData);

@@ -1,0 +1,242 @@
+// Stand-in for Unity Gaming Services (Core, Authentication, Relay, Lobbies): all kept in this process,
+// every task already complete. StandInState.Reset clears the netcode and services state.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Unity.Services.Authentication;
+using Unity.Services.Relay;
+using Unity.Services.Relay.Models;
+using Unity.Services.Lobbies;
+using Unity.Services.Lobbies.Models;
+
+namespace Unity.Services.Core
+{
+    public enum ServicesInitializationState { Uninitialized, Initializing, Initialized }
+
+    public class InitializationOptions
+    {
+        public string Profile { get; private set; }
+        public InitializationOptions SetProfile(string profile) { Profile = profile; return this; }
+    }
+
+    public static class UnityServices
+    {
+        public static ServicesInitializationState State { get; internal set; }
+        internal static string Profile;
+
+        public static Task InitializeAsync(InitializationOptions options = null)
+        {
+            State = ServicesInitializationState.Initialized;
+            Profile = options?.Profile ?? "default";
+            return Task.CompletedTask;
+        }
+    }
+
+    public static class StandInState
+    {
+        public static void Reset()
+        {
+            Unity.Netcode.NetworkManager.ResetStatics();
+            UnityServices.State = ServicesInitializationState.Uninitialized;
+            UnityServices.Profile = null;
+            AuthenticationService.Instance = new AuthenticationService();
+            RelayService.Instance = new RelayService();
+            LobbyService.Instance = new LobbyService();
+        }
+    }
+}
+
+namespace Unity.Services.Authentication
+{
+    public class AuthenticationService
+    {
+        public static AuthenticationService Instance { get; internal set; } = new AuthenticationService();
+        public bool IsSignedIn { get; private set; }
+        public string Profile { get; private set; } = "default";
+        public string PlayerId { get; private set; }
+
+        // Always succeeds, under the profile the services were initialised with
+        public Task SignInAnonymouslyAsync()
+        {
+            Profile = Core.UnityServices.Profile ?? "default";
+            PlayerId = "player-" + Profile;
+            IsSignedIn = true;
+            return Task.CompletedTask;
+        }
+
+        public void SignOut(bool clearCredentials = false)
+        {
+            IsSignedIn = false;
+            PlayerId = null;
+        }
+    }
+}
+
+namespace Unity.Services.Relay.Models
+{
+    public class Allocation
+    {
+        public Guid AllocationId { get; internal set; }
+        public string Region { get; internal set; }
+        public int MaxConnections { get; internal set; }
+    }
+
+    // Bound to the host's allocation of the join code
+    public class JoinAllocation
+    {
+        public Guid AllocationId { get; internal set; }
+        public string Region { get; internal set; }
+    }
+
+    public class Region
+    {
+        public string Id { get; internal set; }
+        public string Description { get; internal set; }
+    }
+}
+
+namespace Unity.Services.Relay
+{
+    public class RelayServiceException : Exception
+    {
+        public RelayServiceException(string message) : base(message) { }
+    }
+
+    public static class Relay
+    {
+        public static RelayService Instance => RelayService.Instance;
+    }
+
+    public class RelayService
+    {
+        public static RelayService Instance { get; internal set; } = new RelayService();
+        private readonly List<Allocation> Allocations = new List<Allocation>();
+        private readonly Dictionary<string, Allocation> JoinCodes = new Dictionary<string, Allocation>();
+
+        public Task<List<Region>> ListRegionsAsync() => Task.FromResult(new List<Region>
+        {
+            new Region { Id = "europe-north1", Description = "Finland" },
+            new Region { Id = "us-east1", Description = "South Carolina" },
+        });
+
+        public Task<Allocation> CreateAllocationAsync(int maxConnections, string region = null)
+        {
+            var a = new Allocation { AllocationId = Guid.NewGuid(), MaxConnections = maxConnections, Region = string.IsNullOrEmpty(region) ? "europe-north1" : region };
+            Allocations.Add(a);
+            return Task.FromResult(a);
+        }
+
+        public Task<string> GetJoinCodeAsync(Guid allocationId)
+        {
+            var a = Allocations.First(x => x.AllocationId == allocationId);
+            string code = a.AllocationId.ToString("N").Substring(0, 6).ToUpperInvariant();
+            JoinCodes[code] = a;
+            return Task.FromResult(code);
+        }
+
+        public Task<JoinAllocation> JoinAllocationAsync(string joinCode)
+        {
+            if (joinCode == null || !JoinCodes.TryGetValue(joinCode, out var a)) throw new RelayServiceException("Join code not found: " + joinCode);
+            return Task.FromResult(new JoinAllocation { AllocationId = a.AllocationId, Region = a.Region });
+        }
+    }
+}
+
+namespace Unity.Services.Lobbies.Models
+{
+    public class DataObject
+    {
+        public enum VisibilityOptions { Public, Member, Private }
+        public VisibilityOptions Visibility { get; }
+        public string Value { get; }
+        public DataObject(VisibilityOptions visibility, string value) { Visibility = visibility; Value = value; }
+    }
+
+    public class Player
+    {
+        public string Id { get; set; }
+    }
+
+    public class Lobby
+    {
+        public string Id { get; internal set; }
+        public string LobbyCode { get; internal set; }
+        public string Name { get; internal set; }
+        public int MaxPlayers { get; internal set; }
+        public bool IsPrivate { get; internal set; }
+        public Dictionary<string, DataObject> Data { get; internal set; }
+        public List<Player> Players { get; } = new List<Player>();
+        // Heartbeat pings received (the lobby is kept alive by them)
+        public int HeartbeatCount { get; internal set; }
+    }
+
+    public class QueryResponse
+    {
+        public List<Lobby> Results { get; internal set; }
+    }
+
+    public class CreateLobbyOptions
+    {
+        public bool? IsPrivate { get; set; }
+        public Dictionary<string, DataObject> Data { get; set; }
+    }
+}
+
+namespace Unity.Services.Lobbies
+{
+    public enum LobbyExceptionReason { LobbyNotFound = 16001, NoOpenLobbies = 16006 }
+
+    public class LobbyServiceException : Exception
+    {
+        public LobbyExceptionReason Reason { get; }
+        public int ErrorCode => (int)Reason;
+        public LobbyServiceException(LobbyExceptionReason reason, string message) : base(message) { Reason = reason; }
+    }
+
+    public class QueryLobbiesOptions { }
+    public class QuickJoinLobbyOptions { }
+    public class JoinLobbyByCodeOptions { }
+
+    public class LobbyService
+    {
+        public static LobbyService Instance { get; internal set; } = new LobbyService();
+        private readonly List<Lobby> Lobbies = new List<Lobby>();
+
+        public Task<Lobby> CreateLobbyAsync(string lobbyName, int maxPlayers, CreateLobbyOptions options = null)
+        {
+            string id = Guid.NewGuid().ToString("N");
+            var lobby = new Lobby
+            {
+                Id = id, LobbyCode = id.Substring(0, 6).ToUpperInvariant(), Name = lobbyName, MaxPlayers = maxPlayers,
+                IsPrivate = options?.IsPrivate ?? false, Data = options?.Data ?? new Dictionary<string, DataObject>(),
+            };
+            Lobbies.Add(lobby);
+            return Join(lobby);
+        }
+
+        public Task<QueryResponse> QueryLobbiesAsync(QueryLobbiesOptions options = null) =>
+            Task.FromResult(new QueryResponse { Results = Lobbies.Where(l => !l.IsPrivate).ToList() });
+
+        public Task<Lobby> QuickJoinLobbyAsync(QuickJoinLobbyOptions options = null) =>
+            Join(Lobbies.FirstOrDefault(l => !l.IsPrivate && l.Players.Count < l.MaxPlayers)
+                 ?? throw new LobbyServiceException(LobbyExceptionReason.NoOpenLobbies, "No open lobbies"));
+
+        public Task<Lobby> JoinLobbyByCodeAsync(string lobbyCode, JoinLobbyByCodeOptions options = null) =>
+            Join(Lobbies.FirstOrDefault(l => l.LobbyCode == lobbyCode)
+                 ?? throw new LobbyServiceException(LobbyExceptionReason.LobbyNotFound, "Lobby not found: " + lobbyCode));
+
+        public Task SendHeartbeatPingAsync(string lobbyId)
+        {
+            (Lobbies.FirstOrDefault(l => l.Id == lobbyId)
+             ?? throw new LobbyServiceException(LobbyExceptionReason.LobbyNotFound, "Lobby not found: " + lobbyId)).HeartbeatCount++;
+            return Task.CompletedTask;
+        }
+
+        private Task<Lobby> Join(Lobby lobby)
+        {
+            lobby.Players.Add(new Player { Id = AuthenticationService.Instance.PlayerId });
+            return Task.FromResult(lobby);
+        }
+    }
+}

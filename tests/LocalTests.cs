@@ -1,0 +1,130 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Jobs L1, L2: scene "MainGameLocal", two players on one machine ("P1 ", "P2 " controls).
+public class LocalTests
+{
+    static PlayerCtrlLocal P(int n) => GameObject.Find("Player" + n).GetComponent<PlayerCtrlLocal>();
+    static string Text(string path) => GameObject.Find("UI").transform.Find(path).GetComponent<Text>().text;
+    static bool Shown(string name) => GameObject.Find(name) != null;
+
+    // Player "from" stands at the origin and throws a cupcake at "to", 8 units north.
+    static void Throw(int from, int to)
+    {
+        P(from).TeleportPlayer(Vector3.zero);
+        P(to).TeleportPlayer(Vector3.forward * 8);
+        Input.SetAxis("P" + from + " RVertical", 1);
+        Input.SetButton("P" + from + " Fire1", true);
+        Engine.Frame();
+        Input.SetButton("P" + from + " Fire1", false);
+        Engine.Run(0.3f);
+    }
+
+    [Fact]
+    public void L1_LocalRound()
+    {
+        Fixture.Load("MainGameLocal");
+        Assert.Equal(0, P(1).GetPlayerID());
+        Assert.Equal(1, P(2).GetPlayerID());
+
+        // First free characters; a reset cuts the round
+        Scenes.Click("StartBtn");
+        Engine.Frame();
+        Assert.Equal("Pinkie: 0", Text("Points0"));
+        Assert.Equal("Twilight: 0", Text("Points1"));
+        Assert.False(Shown("PrepareScreen"));
+        Engine.Run(1);
+        Scenes.Click("ResetBtn");
+        Assert.True(Shown("PrepareScreen"));
+        Engine.Run(6);
+        Assert.False(Shown("EndScreen"));
+
+        // Picked character and time; a hit scores
+        GameObject.Find("P2 Character").GetComponent<Dropdown>().value = 4;
+        GameObject.Find("TimeToPlay").GetComponent<Slider>().value = 7;
+        Scenes.Click("StartBtn");
+        Engine.Frame();
+        Assert.Equal("ChibiRarity(Clone)", P(2).transform.GetChild(0).GetChild(0).name);
+        Assert.Equal("0:07", Text("TimeLeft"));
+        Throw(1, 2);
+        Assert.Equal("Pinkie: 1", Text("Points0"));
+        Assert.Equal("29", Text("Panel1/Cupcakes"));
+        Assert.Equal(0.1f, GameObject.Find("Panel2/Saturation").GetComponent<Image>().fillAmount, 3);
+
+        Engine.Run(6.4f);
+        Assert.False(Shown("EndScreen"));
+        Engine.Run(0.4f);
+        Assert.Equal("Pinkie Игрок 1 1", Text("EndScreen/EndRow0"));
+        Assert.Equal("Rarity Игрок 2 0", Text("EndScreen/EndRow1"));
+        Assert.True(Shown("Win0"));
+        Assert.False(Shown("Win1"));
+
+        AudioSource Music = GameObject.Find("CakePartyManagerLocal").GetComponent<AudioSource>();
+        Scenes.Click("MuteBtn");
+        Assert.True(Music.mute);
+        Scenes.Click("MuteBtn");
+        Assert.False(Music.mute);
+    }
+
+    [Fact]
+    public void ThrowsCountDownWithCooldownAndOwnCupcakesDoNotScore()
+    {
+        Fixture.Load("MainGameLocal");
+        Scenes.Click("StartBtn");
+        Engine.Frame();
+        for (int i = 0; i < 3; i++)
+        {
+            Input.SetButton("P1 Fire1", true);
+            Engine.Frame();
+            Input.SetButton("P1 Fire1", false);
+            Engine.Frame();
+        }
+        Assert.Equal("29", Text("Panel1/Cupcakes")); // 0.2 s apart
+        Engine.Run(0.2f);
+        Assert.True(P(1).RemoveCupcakes());
+        Throw(1, 2);
+        Assert.Equal("0", Text("Panel1/Cupcakes"));
+        Assert.Equal("Pinkie: 0", Text("Points0"));
+
+        // A cupcake named with the target's own ID does not score
+        var Own = Object.Instantiate(MainGameScene.CupcakePrefab(), P(2).transform.position, Quaternion.identity);
+        Own.name = "Cupcake1";
+        Engine.Frame();
+        Assert.Equal("Twilight: 0", Text("Points1"));
+    }
+
+    [Fact]
+    public void SaturationFallsTwoASecond()
+    {
+        Fixture.Load("MainGameLocal");
+        Scenes.Click("StartBtn");
+        Throw(2, 1);
+        Throw(2, 1);
+        Engine.Run(2.5f);
+        Assert.Equal(0.16f, GameObject.Find("Panel1/Saturation").GetComponent<Image>().fillAmount, 3);
+    }
+
+    [Fact]
+    public void HatThrownOffByPuffingGetsTheBigVectorAsForce()
+    {
+        Fixture.Load("MainGameLocal");
+        GameObject.Find("P1 Character").GetComponent<Dropdown>().value = 3;
+        Scenes.Click("StartBtn");
+        Engine.Frame();
+        var Hat = Object.FindObjectOfType<HatOfApplejackLocal>();
+        Assert.True(P(1).HasPlayerTheHat());
+        float MaxSpeed = 0;
+        for (int i = 0; i < 10; i++)
+        {
+            Hat.SetToPlayerOwner(P(1).transform);
+            Object.FindObjectOfType<CakePartyManagerLocal>().ThrowHatAccidently();
+            Engine.Frame();
+            var Body = Hat.GetComponent<Rigidbody>();
+            Assert.True(Body.angularVelocity.magnitude < 0.1f);
+            MaxSpeed = Mathf.Max(MaxSpeed, Body.velocity.magnitude);
+        }
+        Assert.True(MaxSpeed > 90);
+        Assert.False(P(1).HasPlayerTheHat());
+    }
+}
