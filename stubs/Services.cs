@@ -1,5 +1,6 @@
 // Stand-in for Unity Gaming Services (Core, Authentication, Relay, Lobbies): all kept in this process,
-// every task already complete. StandInState.Reset clears the netcode and services state.
+// every task already complete (a failure is a faulted task). StandInState.Reset clears the netcode
+// and services state.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,11 +26,10 @@ namespace Unity.Services.Core
         public static ServicesInitializationState State { get; internal set; }
         internal static string Profile;
 
-        public static Task InitializeAsync(InitializationOptions options = null)
+        public static async Task InitializeAsync(InitializationOptions options = null)
         {
             State = ServicesInitializationState.Initialized;
             Profile = options?.Profile ?? "default";
-            return Task.CompletedTask;
         }
     }
 
@@ -57,12 +57,11 @@ namespace Unity.Services.Authentication
         public string PlayerId { get; private set; }
 
         // Always succeeds, under the profile the services were initialised with
-        public Task SignInAnonymouslyAsync()
+        public async Task SignInAnonymouslyAsync()
         {
             Profile = Core.UnityServices.Profile ?? "default";
             PlayerId = "player-" + Profile;
             IsSignedIn = true;
-            return Task.CompletedTask;
         }
 
         public void SignOut(bool clearCredentials = false)
@@ -77,36 +76,29 @@ namespace Unity.Services.Relay.Models
 {
     public class Allocation
     {
-        public Guid AllocationId { get; internal set; }
-        public string Region { get; internal set; }
-        public int MaxConnections { get; internal set; }
+        public Guid AllocationId { get; set; }
+        public string Region { get; set; }
+        public int MaxConnections { get; set; }
     }
 
     // Bound to the host's allocation of the join code
     public class JoinAllocation
     {
-        public Guid AllocationId { get; internal set; }
-        public string Region { get; internal set; }
+        public Guid AllocationId { get; set; }
     }
 
     public class Region
     {
-        public string Id { get; internal set; }
-        public string Description { get; internal set; }
+        public string Id { get; set; }
+        public string Description { get; set; }
     }
 }
 
 namespace Unity.Services.Relay
 {
-    public class RelayServiceException : Exception
-    {
-        public RelayServiceException(string message) : base(message) { }
-    }
+    public class RelayServiceException : Exception { public RelayServiceException(string message) : base(message) { } }
 
-    public static class Relay
-    {
-        public static RelayService Instance => RelayService.Instance;
-    }
+    public static class Relay { public static RelayService Instance => RelayService.Instance; }
 
     public class RelayService
     {
@@ -120,25 +112,24 @@ namespace Unity.Services.Relay
             new Region { Id = "us-east1", Description = "South Carolina" },
         });
 
-        public Task<Allocation> CreateAllocationAsync(int maxConnections, string region = null)
+        public async Task<Allocation> CreateAllocationAsync(int maxConnections, string region = null)
         {
             var a = new Allocation { AllocationId = Guid.NewGuid(), MaxConnections = maxConnections, Region = string.IsNullOrEmpty(region) ? "europe-north1" : region };
             Allocations.Add(a);
-            return Task.FromResult(a);
+            return a;
         }
 
-        public Task<string> GetJoinCodeAsync(Guid allocationId)
+        public async Task<string> GetJoinCodeAsync(Guid allocationId)
         {
-            var a = Allocations.First(x => x.AllocationId == allocationId);
-            string code = a.AllocationId.ToString("N").Substring(0, 6).ToUpperInvariant();
-            JoinCodes[code] = a;
-            return Task.FromResult(code);
+            string code = allocationId.ToString("N").Substring(0, 6).ToUpperInvariant();
+            JoinCodes[code] = Allocations.First(a => a.AllocationId == allocationId);
+            return code;
         }
 
-        public Task<JoinAllocation> JoinAllocationAsync(string joinCode)
+        public async Task<JoinAllocation> JoinAllocationAsync(string joinCode)
         {
             if (joinCode == null || !JoinCodes.TryGetValue(joinCode, out var a)) throw new RelayServiceException("Join code not found: " + joinCode);
-            return Task.FromResult(new JoinAllocation { AllocationId = a.AllocationId, Region = a.Region });
+            return new JoinAllocation { AllocationId = a.AllocationId };
         }
     }
 }
@@ -153,28 +144,22 @@ namespace Unity.Services.Lobbies.Models
         public DataObject(VisibilityOptions visibility, string value) { Visibility = visibility; Value = value; }
     }
 
-    public class Player
-    {
-        public string Id { get; set; }
-    }
+    public class Player { public string Id { get; set; } }
 
     public class Lobby
     {
-        public string Id { get; internal set; }
-        public string LobbyCode { get; internal set; }
-        public string Name { get; internal set; }
-        public int MaxPlayers { get; internal set; }
-        public bool IsPrivate { get; internal set; }
-        public Dictionary<string, DataObject> Data { get; internal set; }
+        public string Id { get; set; }
+        public string LobbyCode { get; set; }
+        public string Name { get; set; }
+        public int MaxPlayers { get; set; }
+        public bool IsPrivate { get; set; }
+        public Dictionary<string, DataObject> Data { get; set; }
         public List<Player> Players { get; } = new List<Player>();
         // Heartbeat pings received (the lobby is kept alive by them)
-        public int HeartbeatCount { get; internal set; }
+        public int HeartbeatCount { get; set; }
     }
 
-    public class QueryResponse
-    {
-        public List<Lobby> Results { get; internal set; }
-    }
+    public class QueryResponse { public List<Lobby> Results { get; set; } }
 
     public class CreateLobbyOptions
     {
@@ -203,7 +188,7 @@ namespace Unity.Services.Lobbies
         public static LobbyService Instance { get; internal set; } = new LobbyService();
         private readonly List<Lobby> Lobbies = new List<Lobby>();
 
-        public Task<Lobby> CreateLobbyAsync(string lobbyName, int maxPlayers, CreateLobbyOptions options = null)
+        public async Task<Lobby> CreateLobbyAsync(string lobbyName, int maxPlayers, CreateLobbyOptions options = null)
         {
             string id = Guid.NewGuid().ToString("N");
             var lobby = new Lobby
@@ -218,25 +203,24 @@ namespace Unity.Services.Lobbies
         public Task<QueryResponse> QueryLobbiesAsync(QueryLobbiesOptions options = null) =>
             Task.FromResult(new QueryResponse { Results = Lobbies.Where(l => !l.IsPrivate).ToList() });
 
-        public Task<Lobby> QuickJoinLobbyAsync(QuickJoinLobbyOptions options = null) =>
+        public async Task<Lobby> QuickJoinLobbyAsync(QuickJoinLobbyOptions options = null) =>
             Join(Lobbies.FirstOrDefault(l => !l.IsPrivate && l.Players.Count < l.MaxPlayers)
                  ?? throw new LobbyServiceException(LobbyExceptionReason.NoOpenLobbies, "No open lobbies"));
 
-        public Task<Lobby> JoinLobbyByCodeAsync(string lobbyCode, JoinLobbyByCodeOptions options = null) =>
+        public async Task<Lobby> JoinLobbyByCodeAsync(string lobbyCode, JoinLobbyByCodeOptions options = null) =>
             Join(Lobbies.FirstOrDefault(l => l.LobbyCode == lobbyCode)
                  ?? throw new LobbyServiceException(LobbyExceptionReason.LobbyNotFound, "Lobby not found: " + lobbyCode));
 
-        public Task SendHeartbeatPingAsync(string lobbyId)
+        public async Task SendHeartbeatPingAsync(string lobbyId)
         {
             (Lobbies.FirstOrDefault(l => l.Id == lobbyId)
              ?? throw new LobbyServiceException(LobbyExceptionReason.LobbyNotFound, "Lobby not found: " + lobbyId)).HeartbeatCount++;
-            return Task.CompletedTask;
         }
 
-        private Task<Lobby> Join(Lobby lobby)
+        private Lobby Join(Lobby lobby)
         {
             lobby.Players.Add(new Player { Id = AuthenticationService.Instance.PlayerId });
-            return Task.FromResult(lobby);
+            return lobby;
         }
     }
 }

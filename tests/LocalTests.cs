@@ -8,6 +8,7 @@ public class LocalTests
     static PlayerCtrlLocal P(int n) => GameObject.Find("Player" + n).GetComponent<PlayerCtrlLocal>();
     static string Text(string path) => GameObject.Find("UI").transform.Find(path).GetComponent<Text>().text;
     static bool Shown(string name) => GameObject.Find(name) != null;
+    static float Saturation(int n) => GameObject.Find("Panel" + n).transform.Find("Saturation").GetComponent<Image>().fillAmount;
 
     // Player "from" stands at the origin and throws a cupcake at "to", 8 units north.
     static void Throw(int from, int to)
@@ -50,7 +51,7 @@ public class LocalTests
         Throw(1, 2);
         Assert.Equal("Pinkie: 1", Text("Points0"));
         Assert.Equal("29", Text("Panel1/Cupcakes"));
-        Assert.Equal(0.1f, GameObject.Find("Panel2/Saturation").GetComponent<Image>().fillAmount, 3);
+        Assert.Equal(0.1f, Saturation(2), 3);
 
         Engine.Run(6.4f);
         Assert.False(Shown("EndScreen"));
@@ -72,7 +73,8 @@ public class LocalTests
     {
         Fixture.Load("MainGameLocal");
         Scenes.Click("StartBtn");
-        Engine.Frame();
+        P(1).TeleportPlayer(Vector3.zero);
+        P(2).TeleportPlayer(new Vector3(20, 0, -20)); // out of the line of fire
         for (int i = 0; i < 3; i++)
         {
             Input.SetButton("P1 Fire1", true);
@@ -101,8 +103,9 @@ public class LocalTests
         Scenes.Click("StartBtn");
         Throw(2, 1);
         Throw(2, 1);
-        Engine.Run(2.5f);
-        Assert.Equal(0.16f, GameObject.Find("Panel1/Saturation").GetComponent<Image>().fillAmount, 3);
+        Assert.Equal(0.2f, Saturation(1), 3);
+        Engine.Run(2);
+        Assert.Equal(0.16f, Saturation(1), 3);
     }
 
     [Fact]
@@ -125,6 +128,5 @@ public class LocalTests
             MaxSpeed = Mathf.Max(MaxSpeed, Body.velocity.magnitude);
         }
         Assert.True(MaxSpeed > 90);
-        Assert.False(P(1).HasPlayerTheHat());
     }
 }

@@ -12,8 +12,9 @@ using Xunit;
 // Jobs M1–M7: scene "StartMenu" through StartMenuUI's own buttons and fields.
 public class MenuTests
 {
-    static GameObject Screen(string field) => (GameObject)typeof(StartMenuUI)
+    static T Field<T>(string field) => (T)typeof(StartMenuUI)
         .GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Object.FindObjectOfType<StartMenuUI>());
+    static GameObject Screen(string field) => Field<GameObject>(field);
 
     static Lobby HostedLobby(string key) => LobbyService.Instance.QueryLobbiesAsync().Result.Results.Find(l => l.Data.ContainsKey(key));
 
@@ -99,8 +100,9 @@ public class MenuTests
     {
         Fixture.Load("StartMenu");
         Scenes.Click("CreatePrivateLobbyBtn");
-        var lobby = HostedLobby("BCPp");
+        var lobby = Field<Lobby>("hostLobby");
         Assert.True(lobby.IsPrivate);
+        Assert.Null(HostedLobby("BCPp"));
         Assert.True(Screen("CreatePrivateLobbyScreen").activeSelf);
         Assert.Equal(lobby.LobbyCode, Scenes.Field("JoinCodeTxt").text);
         Scenes.Click("CoppyBtn");
