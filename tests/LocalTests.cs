@@ -69,6 +69,69 @@ public class LocalTests
     }
 
     [Fact]
+    public void L2_BonusesObstaclesAndHatActOnLocalPlayers()
+    {
+        Fixture.Load("MainGameLocal");
+        GameObject.Find("P1 Character").GetComponent<Dropdown>().value = 3; // Applejack wears the hat
+        Scenes.Click("StartBtn");
+        Engine.Frame();
+        Assert.True(P(1).HasPlayerTheHat());
+
+        // A hit knocks the hat off; the other player touching it takes it
+        Throw(2, 1);
+        Assert.False(P(1).HasPlayerTheHat());
+        Vector3 HatAt = Object.FindObjectOfType<HatOfApplejackLocal>().transform.position;
+        P(2).TeleportPlayer(new Vector3(HatAt.x, 0, HatAt.z));
+        Engine.Frame();
+        Assert.True(P(2).HasPlayerTheHat());
+
+        // Holding Fire2 on a bonus takes it, the next press places it; the bonus is back after 5 s
+        GameObject Bonus = GameObject.FindGameObjectsWithTag("Turret")[0];
+        P(1).TeleportPlayer(Bonus.transform.position);
+        for (int i = 0; i < 2; i++)
+        {
+            Input.SetButton("P1 Fire2", true);
+            Engine.Run(0.04f);
+            Assert.True(Shown("BonusIcon5"));
+            Input.SetButton("P1 Fire2", false);
+            Engine.Frame();
+        }
+        Assert.False(Shown("BonusIcon5"));
+        Assert.True(Shown("ObstacleOwnerId:0"));
+
+        // The turret shoots the opponent in range for its owner
+        P(1).TeleportPlayer(Vector3.zero);
+        P(2).TeleportPlayer(Bonus.transform.position + Vector3.forward * 16);
+        Engine.Run(1);
+        Assert.Equal("Applejack: 1", Text("Points0"));
+        Assert.False(Bonus.GetComponent<MeshRenderer>().enabled);
+        Engine.Run(4);
+        Assert.True(Bonus.GetComponent<MeshRenderer>().enabled);
+    }
+
+    [Fact]
+    public void HitsPuffARollingPuffFlattensACarrotDeflates()
+    {
+        Fixture.Load("MainGameLocal");
+        Scenes.Click("StartBtn");
+        for (int i = 0; i < 15 && !P(1).isPlayerPuffed(); i++) Throw(2, 1);
+        Assert.True(P(1).isPlayerPuffed());
+        Engine.Run(0.6f);
+        Assert.True(P(1).transform.GetChild(1).gameObject.activeSelf);
+
+        Input.SetAxis("P1 Horizontal", 1);
+        P(2).TeleportPlayer(P(1).transform.position + Vector3.right);
+        Engine.Run(0.1f);
+        Assert.True(P(2).GetComponent<Animator>().GetBool("isFlatten"));
+
+        Input.SetAxis("P1 Horizontal", 0);
+        P(1).TeleportPlayer(GameObject.FindGameObjectsWithTag("Carrot")[0].transform.position);
+        Engine.Run(0.7f);
+        Assert.False(P(1).isPlayerPuffed());
+        Assert.Equal(0, Saturation(1));
+    }
+
+    [Fact]
     public void ThrowsCountDownWithCooldownAndOwnCupcakesDoNotScore()
     {
         Fixture.Load("MainGameLocal");
