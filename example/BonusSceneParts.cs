@@ -83,9 +83,7 @@ public static class BonusSceneParts
         var Parts = new List<GameObject>();
         foreach (string name in new[] { "Cannon", "Base", "Smoke", "Cream", "Crumbs", "Sparks" })
         {
-            GameObject Part = new GameObject(name);
-            Part.transform.SetParent(Prefab.transform, false);
-            Parts.Add(Part);
+            Parts.Add(Child(name, Prefab.transform));
         }
         Parts[0].AddComponent<MeshRenderer>();
         Parts[1].AddComponent<MeshRenderer>();

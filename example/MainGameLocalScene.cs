@@ -55,17 +55,7 @@ public static class MainGameLocalScene
         Object.Instantiate(ChibiModel, Child("ChibiFull", Player.transform).transform);
         Object.Instantiate(PuffedModel, Child("PuffedFull", Player.transform, false).transform);
 
-        Rigidbody Body = Player.AddComponent<Rigidbody>();
-        Body.drag = 5;
-        Body.constraints = RigidbodyConstraints.FreezeRotation;
-        SphereCollider PuffedCollider = Player.AddComponent<SphereCollider>();
-        PuffedCollider.radius = 1.5f;
-        PuffedCollider.isTrigger = true;
-        PuffedCollider.enabled = false;
-        CapsuleCollider ChibiCollider = Player.AddComponent<CapsuleCollider>();
-        ChibiCollider.radius = 0.5f;
-        ChibiCollider.height = 2;
-        AddClips(Player.AddComponent<Animator>());
+        AddBody(Player);
 
         PlayerCtrlLocal Ctrl = Player.AddComponent<PlayerCtrlLocal>();
         Set(Ctrl, "InputPrefix", "P" + (i + 1) + " ");
@@ -129,13 +119,5 @@ public static class MainGameLocalScene
         Set(UI, "PointsRows", PointsRows);
         Set(UI, "EndRows", EndRows);
         Set(UI, "WinMarks", WinMarks);
-    }
-
-    static GameObject Child(string name, Transform parent, bool active = true)
-    {
-        GameObject Go = new GameObject(name);
-        Go.transform.SetParent(parent, false);
-        Go.SetActive(active);
-        return Go;
     }
 }

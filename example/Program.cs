@@ -90,8 +90,8 @@ public static class Program
         Console.WriteLine("  " + title + ":");
         foreach (var text in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.text != ""))
         {
-            var win = GameObject.Find("Win" + text.name.Replace("EndRow", ""));
-            Console.WriteLine("    " + text.name + ": " + text.text + (text.name.StartsWith("EndRow") && win != null ? "  (winner)" : ""));
+            bool winner = text.name.StartsWith("EndRow") && GameObject.Find("Win" + text.name.Substring(6)) != null;
+            Console.WriteLine("    " + text.transform.parent.name + "/" + text.name + ": " + text.text + (winner ? "  (winner)" : ""));
         }
     }
 }
