@@ -102,7 +102,6 @@ namespace UnityEngine
         public T GetComponent<T>() => Components.OfType<T>().FirstOrDefault();
         public T[] GetComponents<T>() => Components.OfType<T>().ToArray();
         public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
-        public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
         public T GetComponentInParent<T>()
         {
             for (Transform t = transform; t != null; t = t.parent)
@@ -140,10 +139,7 @@ namespace UnityEngine
         public string tag { get => Owner.tag; set => Owner.tag = value; }
         public override string name { get => Owner.name; set => Owner.name = value; }
         public T GetComponent<T>() => Owner.GetComponent<T>();
-        public T[] GetComponents<T>() => Owner.GetComponents<T>();
         public bool TryGetComponent<T>(out T component) => Owner.TryGetComponent(out component);
-        public T GetComponentInChildren<T>() => Owner.GetComponentInChildren<T>();
-        public T GetComponentInParent<T>() => Owner.GetComponentInParent<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Owner.GetComponentsInChildren<T>(includeInactive);
         public bool CompareTag(string t) => Owner.tag == t;
     }
@@ -179,7 +175,7 @@ namespace UnityEngine
             get => Parent is null ? localRotation : Parent.rotation * localRotation;
             set => localRotation = Parent is null ? value : Quaternion.Inverse(Parent.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+        public Vector3 eulerAngles => rotation.eulerAngles;
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
 
@@ -201,7 +197,6 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         public bool enabled = true;
-        public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -219,10 +214,6 @@ namespace UnityEngine
             foreach (var c in Engine.Routines.Where(c => c.Owner == (object)this && c.Name == methodName)) c.Done = true;
         }
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Done = true; }
-        public void StopAllCoroutines()
-        {
-            foreach (var c in Engine.Routines.Where(c => c.Owner == (object)this)) c.Done = true;
-        }
         public static void print(object message) => Debug.Log(message);
     }
 
@@ -232,7 +223,6 @@ namespace UnityEngine
         public readonly float Seconds;
         public WaitForSeconds(float seconds) { Seconds = seconds; }
     }
-    public class WaitForFixedUpdate : YieldInstruction { }
     public class Coroutine : YieldInstruction
     {
         internal MonoBehaviour Owner;
@@ -248,7 +238,6 @@ namespace UnityEngine
         public static float fixedDeltaTime => 0.02f;
         public static float time => (float)(Engine.FrameCount * 0.02);
         public static float realtimeSinceStartup => time;
-        public static int frameCount => Engine.FrameCount;
     }
 
     /// <summary>
@@ -466,9 +455,7 @@ namespace UnityEngine
     public static class Debug
     {
         public static readonly List<string> Lines = new List<string>();
-        // The host may turn this on to see the game's log on the console.
-        public static bool Echo;
-        public static void Log(object message) { Lines.Add(message?.ToString()); if (Echo) Console.WriteLine(message); }
+        public static void Log(object message) => Lines.Add(message?.ToString());
         public static void LogWarning(object message) => Log(message);
         public static void LogError(object message) { Lines.Add(message?.ToString()); Console.Error.WriteLine(message); }
         public static void LogException(Exception e) => LogError(e);

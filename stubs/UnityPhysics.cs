@@ -59,7 +59,7 @@ namespace UnityEngine
     {
         public Vector3 velocity, angularVelocity;
         public float mass = 1, drag, angularDrag = 0.05f;
-        public bool isKinematic, useGravity;
+        public bool isKinematic;
         public RigidbodyConstraints constraints;
         Vector3 Force, Torque;
 
@@ -169,17 +169,11 @@ namespace UnityEngine
             }
             return hitInfo.collider != null;
         }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) => Raycast(origin, direction, out _, maxDistance);
-
-        public static Collider[] OverlapSphere(Vector3 position, float radius)
-            => Colliders().Where(c => c.Distance(position) < radius + c.Radius).ToArray();
     }
 
     public enum KeyCode
     {
-        None, Space, Return, Escape, Tab, LeftShift, LeftControl, UpArrow, DownArrow, LeftArrow, RightArrow,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9
+        None, Escape, Space, Return, W, A, S, D
     }
 
     /// <summary>Input the host sets; Down and Up hold for one frame.</summary>
@@ -199,13 +193,11 @@ namespace UnityEngine
         public static void SetMouseButton(int button, bool down) => SetButton("mouse:" + button, down);
 
         public static float GetAxis(string name) => Axes.TryGetValue(name, out float v) ? v : 0;
-        public static float GetAxisRaw(string name) => GetAxis(name);
         public static bool GetButton(string name) => Held.Contains(name);
         public static bool GetButtonDown(string name) => Pressed.Contains(name);
         public static bool GetButtonUp(string name) => Released.Contains(name);
         public static bool GetKey(KeyCode key) => GetButton("key:" + key);
         public static bool GetKeyDown(KeyCode key) => GetButtonDown("key:" + key);
-        public static bool GetKeyUp(KeyCode key) => GetButtonUp("key:" + key);
         public static bool GetMouseButton(int button) => GetButton("mouse:" + button);
         public static bool GetMouseButtonDown(int button) => GetButtonDown("mouse:" + button);
         public static bool GetMouseButtonUp(int button) => GetButtonUp("mouse:" + button);
@@ -237,7 +229,7 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public bool mute, loop;
-        public float pitch = 1, volume = 1, spatialBlend;
+        public float pitch = 1, spatialBlend;
         public bool isPlaying { get; private set; }
         public int PlayCount { get; private set; }
         public void Play() { isPlaying = true; PlayCount++; }
@@ -261,7 +253,6 @@ namespace UnityEngine
             Bools[name] = value;
             if (value && !was) Play(name);
         }
-        public void SetTrigger(string name) => Play(name);
 
         void Play(string parameter)
         {

@@ -12,8 +12,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> Listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => Listeners.Add(call);
-        public void RemoveListener(UnityAction call) => Listeners.Remove(call);
-        public void RemoveAllListeners() => Listeners.Clear();
         public void Invoke() { foreach (var l in Listeners.ToArray()) l(); }
     }
 
@@ -21,8 +19,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> Listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => Listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Listeners.Remove(call);
-        public void RemoveAllListeners() => Listeners.Clear();
         public void Invoke(T0 arg0) { foreach (var l in Listeners.ToArray()) l(arg0); }
     }
 }
@@ -47,7 +43,6 @@ namespace UnityEngine.UI
     public class Button : MonoBehaviour
     {
         public class ButtonClickedEvent : UnityEvent { }
-        public bool interactable = true;
         public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
     }
 
@@ -71,18 +66,6 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Toggle : MonoBehaviour
-    {
-        public class ToggleEvent : UnityEvent<bool> { }
-        [SerializeField] bool IsOn;
-        public ToggleEvent onValueChanged { get; } = new ToggleEvent();
-        public bool isOn
-        {
-            get => IsOn;
-            set { if (value == IsOn) return; IsOn = value; onValueChanged.Invoke(value); }
-        }
-    }
-
     public class Dropdown : MonoBehaviour
     {
         public class DropdownEvent : UnityEvent<int> { }
@@ -99,12 +82,6 @@ namespace UnityEngine.UI
 namespace TMPro
 {
     using UnityEngine;
-
-    public class TMP_Text : UnityEngine.UI.Graphic
-    {
-        public string text = "";
-    }
-    public class TextMeshProUGUI : TMP_Text { }
 
     public class TMP_InputField : MonoBehaviour
     {
