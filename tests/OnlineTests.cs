@@ -221,8 +221,8 @@ public class OnlineTests
 
         // Leaving throws it away with a push, not a spin
         Net.DisconnectClient(3);
-        Engine.Frame();
         Assert.Null(hat.transform.parent);
+        Engine.Frame();
         Assert.True(hat.GetComponent<Rigidbody>().angularVelocity.magnitude < 1);
 
         // The host's reset removes it
