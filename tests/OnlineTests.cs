@@ -250,6 +250,12 @@ public class OnlineTests
 
         Click("ExitBtn");
         Assert.Equal("StartMenu", SceneManager.GetActiveScene().name);
+
+        // The host's disconnect also returns to the menu
+        Fixture.Host();
+        Net.DisconnectClient(0);
+        Assert.Equal("StartMenu", SceneManager.GetActiveScene().name);
+        Assert.Null(Object.FindObjectOfType<CakePartyManager>());
     }
 
     [Fact]
