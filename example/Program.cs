@@ -23,6 +23,8 @@ public static class Program
         SceneManager.LoadScene("StartMenu");
         Engine.Frame();
         PlayOnlineRound();
+
+        PlayPrototypes();
     }
 
     // Two players on one machine: the second picks a character, the first throws at the second.
@@ -76,7 +78,18 @@ public static class Program
         Show("End screen");
     }
 
-    static void Press(string button, float wait)
+    // The prototype players face each other across the mouse; each throws once at the other.
+    static void PlayPrototypes()
+    {
+        SceneManager.LoadScene("Prototype");
+        Input.mousePosition = Vector3.zero;
+        Engine.Run(0.6f);
+        Console.WriteLine("\nPrototype players (" + SceneManager.GetActiveScene().name + ")");
+        Press("Fire1", 1);
+        Show("After one throw each");
+    }
+
+        static void Press(string button, float wait)
     {
         if (button == "mouse") Input.SetMouseButton(0, true); else Input.SetButton(button, true);
         Engine.Frame();

@@ -17,6 +17,7 @@ public static class Scenes
         SceneManager.RegisterScene("StartMenu", BuildStartMenu);
         SceneManager.RegisterScene("MainGame", MainGameScene.Build);
         SceneManager.RegisterScene("MainGameLocal", MainGameLocalScene.Build);
+        SceneManager.RegisterScene("Prototype", PrototypeScene.Build);
     }
 
     // The menu: StartMenuUI with its buttons, fields and screens, a NetworkManager with its transport.

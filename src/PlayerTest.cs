@@ -143,8 +143,8 @@ public class PlayerTest : NetworkBehaviour
         if(!NetworkManager || !NetworkManager.IsListening) return;
         if(!IsClient && !IsHost) return;
         
-        // Only the owner's copy of this player detaches and throws the apple.
-        if (IsOwner)
+        // The other copies of this player detach and throw the apple; the owner threw it already.
+        if (!IsOwner)
         {
             AppleRef.TryGet(out NetworkObject Apple);
             Apple.GetComponent<AppleTest>().SetParentTransform(null);

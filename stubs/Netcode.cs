@@ -107,6 +107,10 @@ namespace Unity.Netcode
             finally { RpcSender = null; }
         }
 
+        // Host's part: a remote client's animator parameter arrives for the host's copy of its object
+        public void DeliverAnimatorParameter(ulong senderClientId, Components.NetworkAnimator target, string parameter, bool value)
+            => target.Receive(senderClientId, parameter, value);
+
         private static bool Fits(object a, Type t) =>
             a == null ? !t.IsValueType : t.IsInstanceOfType(a) || (a is NetworkObject && t == typeof(NetworkObjectReference));
 
@@ -310,6 +314,13 @@ namespace Unity.Netcode.Components
         // true: the server drives the animator; false: the owner does
         protected virtual bool OnIsServerAuthoritative() => true;
         public bool IsServerAuthoritative() => OnIsServerAuthoritative();
+
+        // Parameters are taken from the authority alone
+        internal void Receive(ulong senderClientId, string parameter, bool value)
+        {
+            if (senderClientId == (IsServerAuthoritative() ? NetworkManager.ServerClientId : OwnerClientId))
+                GetComponent<Animator>().SetBool(parameter, value);
+        }
     }
 }
 

@@ -60,6 +60,8 @@ namespace UnityEngine
         public Vector3 velocity, angularVelocity;
         public float mass = 1, drag, angularDrag = 0.05f;
         public bool isKinematic;
+        // Off unless the scene turns it on: there is no floor here
+        public bool useGravity;
         public RigidbodyConstraints constraints;
         Vector3 Force, Torque;
 
@@ -80,6 +82,7 @@ namespace UnityEngine
         {
             if (isKinematic) { Force = Torque = Vector3.zero; return; }
             velocity += Force * dt;
+            if (useGravity) velocity += Vector3.down * 9.81f * dt;
             angularVelocity += Torque * dt;
             Force = Torque = Vector3.zero;
             if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) velocity.x = 0;
