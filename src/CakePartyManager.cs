@@ -717,7 +717,7 @@ public partial class CakePartyManager : NetworkBehaviour
 
         // ThrowHatCheck only sends when this object is both owner and server, so a hat dropped by
         // a leaving player is thrown only on the host.
-        ThrowHatCheck(hatOfApplejack.transform.position, DirectionForce, TorqueForce);
+        ThrowHatCheck(hatOfApplejack.transform.position, TorqueForce, DirectionForce);
     }
 
     // ----------------
@@ -726,6 +726,8 @@ public partial class CakePartyManager : NetworkBehaviour
     private ClientRpcParams SpecificClient(NetworkObject PlayerNetworkObject)
     {
         ClientRpcParams clientRpcParams = new ClientRpcParams();
+        // Direction and torque are passed swapped here: the scaled random vector goes in as the
+        // torque and the unit-range vector as the direction force.
         ClientRpcSendParams clientRpcSendParams = new ClientRpcSendParams();
 
         // The RPC goes only to the client that owns the given player object.

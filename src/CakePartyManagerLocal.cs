@@ -260,7 +260,7 @@ public class CakePartyManagerLocal : MonoBehaviour
         // can also be zero.
         Vector3 throwPosition = new Vector3(Random.Range(-1, 2), Random.Range(-1, 2), Random.Range(-1, 2)) * Random.Range(5, 30) * 1000 ;
         Vector3 throwDirection = new Vector3(Random.Range(-1, 2), Random.Range(-1, 2), Random.Range(-1, 2));
-        hatOfApplejack.ThrowHatAway(hatOfApplejack.transform.position, throwPosition, throwDirection);
+        hatOfApplejack.ThrowHatAway(hatOfApplejack.transform.position, throwDirection ,throwPosition);
     }
     /// <summary>
     /// Ticks once a second; the final update and the round end run inside the loop because the

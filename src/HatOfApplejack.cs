@@ -1,7 +1,8 @@
 using UnityEngine;
 using Unity.Netcode;
 
-// Шляпа Эпплджек: сидит на игроке, слетает при попадании, её можно подобрать
+// Шляпа Эпплджек: сидит на игроке, сбивается набок при попадании, слетает, когда он раздувается
+// или уходит; её можно подобрать
 public class HatOfApplejack : MonoBehaviour
 {
     private PlayerCtrl Wearer; // Кто носит шляпу
@@ -26,12 +27,13 @@ public class HatOfApplejack : MonoBehaviour
         transform.localRotation = Quaternion.identity;
     }
 
-    // Сбивает шляпу в сторону от попадания
+    // Сбивает шляпу набок, в сторону от попадания; шляпа остаётся на игроке
     public void MakeHit(Vector3 HitPosition)
     {
         Vector3 Away = transform.position - HitPosition;
         Away.y = 0;
-        ThrowHatAway(transform.position, Away.normalized * 500, new Vector3(Random.Range(-1f, 1f), 0, Random.Range(-1f, 1f)));
+        Away = Away.normalized * 20;
+        transform.rotation = Quaternion.Euler(Away.z, 0, -Away.x);
     }
 
     // Сбрасывает шляпу с игрока
@@ -50,10 +52,10 @@ public class HatOfApplejack : MonoBehaviour
         rig.AddTorque(TorqueForce);
     }
 
-    // Игрок, коснувшийся свободной шляпы, забирает её
+    // Нераздутый игрок, коснувшийся свободной шляпы, забирает её
     private void OnTriggerEnter(Collider other)
     {
-        if (isLoose && other.CompareTag("Player"))
+        if (isLoose && other.CompareTag("Player") && !other.GetComponent<PlayerCtrl>().isPlayerPuffed())
         {
             FindObjectOfType<CakePartyManager>().SetHatToPlayerCheck(other.GetComponent<NetworkObject>());
         }

@@ -25,12 +25,13 @@ public class HatOfApplejackLocal : MonoBehaviour
         transform.localRotation = Quaternion.identity;
     }
 
-    // Сбивает шляпу в сторону от попадания
+    // Сбивает шляпу набок, в сторону от попадания; шляпа остаётся на игроке
     public void MakeHit(Vector3 HitPosition)
     {
         Vector3 Away = transform.position - HitPosition;
         Away.y = 0;
-        ThrowHatAway(transform.position, Away.normalized * 500, new Vector3(Random.Range(-1f, 1f), 0, Random.Range(-1f, 1f)));
+        Away = Away.normalized * 20;
+        transform.rotation = Quaternion.Euler(Away.z, 0, -Away.x);
     }
 
     // Сбрасывает шляпу с игрока
@@ -49,10 +50,10 @@ public class HatOfApplejackLocal : MonoBehaviour
         rig.AddTorque(TorqueForce);
     }
 
-    // Игрок, коснувшийся свободной шляпы, забирает её
+    // Нераздутый игрок, коснувшийся свободной шляпы, забирает её
     private void OnTriggerEnter(Collider other)
     {
-        if (isLoose && other.TryGetComponent(out PlayerCtrlLocal Player))
+        if (isLoose && other.TryGetComponent(out PlayerCtrlLocal Player) && !Player.isPlayerPuffed())
         {
             SetToPlayerOwner(Player.transform);
         }

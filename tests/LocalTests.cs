@@ -73,17 +73,9 @@ public class LocalTests
     {
         Fixture.Load("MainGameLocal");
         GameObject.Find("P1 Character").GetComponent<Dropdown>().value = 3; // Applejack wears the hat
+        GameObject.Find("TimeToPlay").GetComponent<Slider>().value = 60;
         Scenes.Click("StartBtn");
         Engine.Frame();
-        Assert.True(P(1).HasPlayerTheHat());
-
-        // A hit knocks the hat off; the other player touching it takes it
-        Throw(2, 1);
-        Assert.False(P(1).HasPlayerTheHat());
-        Vector3 HatAt = Object.FindObjectOfType<HatOfApplejackLocal>().transform.position;
-        P(2).TeleportPlayer(new Vector3(HatAt.x, 0, HatAt.z));
-        Engine.Frame();
-        Assert.True(P(2).HasPlayerTheHat());
 
         // Holding Fire2 on a bonus takes it, the next press places it; the bonus is back after 5 s
         GameObject Bonus = GameObject.FindGameObjectsWithTag("Turret")[0];
@@ -107,6 +99,20 @@ public class LocalTests
         Assert.False(Bonus.GetComponent<MeshRenderer>().enabled);
         Engine.Run(4);
         Assert.True(Bonus.GetComponent<MeshRenderer>().enabled);
+
+        // Hits leave the hat on its wearer; it comes off at the puff, near them, and the other player takes it
+        Transform Hat = Object.FindObjectOfType<HatOfApplejackLocal>().transform;
+        for (int i = 0; i < 15 && !P(1).isPlayerPuffed(); i++)
+        {
+            Assert.Equal(P(1).transform, Hat.parent);
+            Throw(2, 1);
+        }
+        Engine.Run(1);
+        Assert.Null(Hat.parent);
+        Assert.True(Vector3.Distance(Hat.position, P(1).transform.position) < 3);
+        P(2).TeleportPlayer(new Vector3(Hat.position.x, 0, Hat.position.z));
+        Engine.Frame();
+        Assert.Equal(P(2).transform, Hat.parent);
     }
 
     [Fact]
@@ -169,27 +175,5 @@ public class LocalTests
         Assert.Equal(0.2f, Saturation(1), 3);
         Engine.Run(2);
         Assert.Equal(0.16f, Saturation(1), 3);
-    }
-
-    [Fact]
-    public void HatThrownOffByPuffingGetsTheBigVectorAsForce()
-    {
-        Fixture.Load("MainGameLocal");
-        GameObject.Find("P1 Character").GetComponent<Dropdown>().value = 3;
-        Scenes.Click("StartBtn");
-        Engine.Frame();
-        var Hat = Object.FindObjectOfType<HatOfApplejackLocal>();
-        Assert.True(P(1).HasPlayerTheHat());
-        float MaxSpeed = 0;
-        for (int i = 0; i < 10; i++)
-        {
-            Hat.SetToPlayerOwner(P(1).transform);
-            Object.FindObjectOfType<CakePartyManagerLocal>().ThrowHatAccidently();
-            Engine.Frame();
-            var Body = Hat.GetComponent<Rigidbody>();
-            Assert.True(Body.angularVelocity.magnitude < 0.1f);
-            MaxSpeed = Mathf.Max(MaxSpeed, Body.velocity.magnitude);
-        }
-        Assert.True(MaxSpeed > 90);
     }
 }

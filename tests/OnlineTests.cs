@@ -197,33 +197,39 @@ public class OnlineTests
     }
 
     [Fact]
-    public void N9_HatIsWornKnockedTakenAndThrown()
+    public void N9_HatStaysThroughHitsIsThrownAtThePuffAndTaken()
     {
         Fixture.Host();
-        PlayerCtrl c1 = Join(1), c2 = Join(2), wearer = Join(3);
-        StartRound(c1, c2, wearer);
-
+        PlayerCtrl host = Player(0), c1 = Join(1);
+        List<int>("PlayersCharacters")[0] = (int)CakePartyManager.CharacterList.Applejack;
+        StartRound(c1);
         HatOfApplejack hat = Object.FindObjectOfType<HatOfApplejack>();
-        Assert.True(wearer.HasPlayerTheHat());
-        Assert.Equal(wearer.transform, hat.transform.parent);
 
-        // A hit knocks it off, away from the hit
-        wearer.transform.position = new Vector3(0, 0, -6);
-        Throw(c1, wearer);
+        // Hits knock it askew, away from the thrower, and leave it on until the wearer puffs
+        for (int i = 0; i < 15 && !host.isPlayerPuffed(); i++)
+        {
+            Assert.True(host.HasPlayerTheHat());
+            Throw(c1, host);
+            Engine.Run(0.2f);
+            Assert.Equal(host.transform, hat.transform.parent);
+            Assert.True(Vector3.Dot(hat.transform.rotation * Vector3.up, host.transform.position - c1.transform.position) > 0);
+        }
         Engine.Run(1);
-        Assert.False(wearer.HasPlayerTheHat());
-        Assert.True(hat.transform.position.z < -7);
-
-        // Touching the loose hat takes it
-        wearer.transform.position = hat.transform.position - Vector3.up;
-        Engine.Frame();
-        Assert.True(wearer.HasPlayerTheHat());
-
-        // Leaving throws it away with a push, not a spin
-        Net.DisconnectClient(3);
+        Assert.False(host.HasPlayerTheHat());
         Assert.Null(hat.transform.parent);
+        Assert.True(Vector3.Distance(hat.transform.position, host.transform.position) < 3);
+
+        // Another player walking into the loose hat takes it, straight
+        c1.transform.position = hat.transform.position - Vector3.up;
         Engine.Frame();
-        Assert.True(hat.GetComponent<Rigidbody>().angularVelocity.magnitude < 1);
+        Assert.True(c1.HasPlayerTheHat());
+        Assert.Equal(Quaternion.identity, hat.transform.localRotation);
+
+        // Leaving drops it where the wearer stood
+        Net.DisconnectClient(1);
+        Engine.Run(1);
+        Assert.Null(hat.transform.parent);
+        Assert.True(Vector3.Distance(hat.transform.position, c1.transform.position) < 3);
 
         // The host's reset removes it
         Click("ResetBtn");
