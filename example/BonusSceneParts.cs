@@ -37,7 +37,7 @@ public static class BonusSceneParts
 
         // Obstacles by bonus number; the pan and carrot (0, 1) are thrown, not placed
         var Obstacles = new List<GameObject> { null, null, Obstacle("Pillows", 1.5f), Obstacle("SneezingPowder", 2),
-            Obstacle("SoapRoad", 1), Turret(), Obstacle("Portal", 1.5f), Obstacle("Parasprite", 0.5f) };
+            Obstacle("SoapRoad", 0), Turret(), Obstacle("Portal", 1.5f), Obstacle("Parasprite", 0.5f) };
         Obstacles[3].AddComponent<SneezingPowder>();
         Obstacles[4].AddComponent<SoapRoadBehaviour>();
         Obstacles[6].AddComponent<Portal>();
@@ -66,10 +66,12 @@ public static class BonusSceneParts
         return Bonus.AddComponent<ObtainableBonus>();
     }
 
+    // Radius 0: no collider, as the soap road lets cupcakes through
     static GameObject Obstacle(string name, float radius)
     {
         GameObject Prefab = GameObject.CreatePrefab(name);
         Prefab.tag = "Obstacle";
+        if (radius == 0) { return Prefab; }
         SphereCollider Collider = Prefab.AddComponent<SphereCollider>();
         Collider.isTrigger = true;
         Collider.radius = radius;

@@ -1,7 +1,9 @@
+using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// Holds one bonus (named "SpawnerN" by BonusManager); DeleteBonus removes it on this client.
+/// Holds one bonus (named "SpawnerN" by BonusManager); DeleteBonus removes it on this client, and
+/// a new one is made from the prefab after the same 10 s that BonusManager's bonuses take to return.
 /// </summary>
 public class BonusSpawner : MonoBehaviour
 {
@@ -16,5 +18,12 @@ public class BonusSpawner : MonoBehaviour
     public void DeleteBonus()
     {
         Destroy(Bonus);
+        StartCoroutine(SpawnCoolDown());
+    }
+
+    IEnumerator SpawnCoolDown()
+    {
+        yield return new WaitForSeconds(10);
+        Bonus = Instantiate(BonusPrefab, transform);
     }
 }

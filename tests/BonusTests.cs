@@ -16,7 +16,7 @@ public class BonusTests
     static int Points(int id) => Get<List<int>>(Object.FindObjectOfType<CakePartyManager>(), "PlayersPoints")[id];
     static bool Shown(string bonus) => GameObject.Find(bonus).GetComponent<MeshRenderer>().enabled;
 
-    // The host with a registered remote client 1 at the centre, round started
+    // The host with a registered remote client 1 at the centre, a round of 60 s started
     static (PlayerCtrl, PlayerCtrl) Round()
     {
         Fixture.Host();
@@ -25,6 +25,7 @@ public class BonusTests
         PlayerCtrl c1 = Net.ConnectedClients[1].PlayerObject.GetComponent<PlayerCtrl>();
         Net.DeliverServerRpc(1, c1, "RegistPlayerServerRpc", c1.NetworkObject, "Client1");
         Net.DeliverServerRpc(1, Object.FindObjectOfType<CakePartyManager>(), "PlayerReadyServerRpc", 1);
+        Get<Slider>(UI, "TimeToPlaySlider").value = 60;
         Get<Button>(UI, "ReadyBtn").onClick.Invoke();
         Engine.Frame();
         return (host, c1);
@@ -62,10 +63,21 @@ public class BonusTests
         Fire2(true); Fire2(false); Fire2(true); Fire2(false);
         Assert.Equal("ThrownCarrot(Clone)", Object.FindObjectOfType<ItemBehaviour>().name);
 
-        // A pan walked over gives 20 cupcakes; a client's obstacle appears here too
+        // A pan walked over gives 20 cupcakes; the spawner's pan is back 10 s after it is taken
         host.transform.position = GameObject.Find("Bonus0").transform.position;
         Engine.Run(0.1f);
         Assert.Equal("50", Cupcakes);
+        BonusSpawner spawner = Object.FindObjectOfType<BonusSpawner>();
+        host.transform.position = spawner.transform.position;
+        Engine.Run(0.1f);
+        Assert.Equal("70", Cupcakes);
+        Assert.Equal(0, spawner.transform.childCount);
+        Engine.Run(9.8f);
+        Assert.Equal("70", Cupcakes);
+        Engine.Run(0.2f);
+        Assert.Equal("90", Cupcakes);
+
+        // A client's obstacle appears here too
         Place(c1, 2, Vector3.zero);
         Assert.NotNull(GameObject.Find("ObstacleOwnerId:1"));
     }
@@ -89,17 +101,22 @@ public class BonusTests
         Engine.Frame();
         Assert.Equal(12, host.transform.position.magnitude, 2);
 
+        // Soap: follows client 1, and lets the host's cupcake through to it
+        Place(c1, 4, c1.transform.position, c1.NetworkObject);
+        c1.transform.position = new Vector3(3, 0, -3);
+        Engine.Frame();
+        Assert.Equal(c1.transform.position, Object.FindObjectOfType<SoapRoadBehaviour>().transform.position);
+        host.transform.position = new Vector3(3, 0, -9.2f);
+        Input.mousePosition = new Vector3(3, -3, 0);
+        Input.SetMouseButton(0, true); Engine.Frame();
+        Input.SetMouseButton(0, false); Engine.Run(0.3f);
+        Assert.Equal(1, Points(0));
+
         // Parasprite: flies to the host and eats its cupcakes
         Place(c1, 7, host.transform.position + Vector3.right * 5);
         Engine.Run(1);
         Assert.Equal("0", Cupcakes);
         Assert.Null(Object.FindObjectOfType<Parasprite>());
-
-        // Soap: follows client 1
-        Place(c1, 4, c1.transform.position, c1.NetworkObject);
-        c1.transform.position = new Vector3(3, 0, -3);
-        Engine.Frame();
-        Assert.Equal(c1.transform.position, Object.FindObjectOfType<SoapRoadBehaviour>().transform.position);
     }
 
     [Fact]
@@ -156,16 +173,5 @@ public class BonusTests
         Assert.False(Shown("Bonus2"));
         Engine.Run(0.2f);
         Assert.True(Shown("Bonus2"));
-    }
-
-    [Fact]
-    public void SpawnersBonusIsRemovedWhenTaken()
-    {
-        var (host, c1) = Round();
-        BonusSpawner spawner = Object.FindObjectOfType<BonusSpawner>();
-        host.transform.position = spawner.transform.position;
-        Engine.Run(0.1f);
-        Assert.Equal("50", Cupcakes);
-        Assert.Equal(0, spawner.transform.childCount);
     }
 }
