@@ -233,10 +233,6 @@ public class PlayerCtrlLocal : MonoBehaviour
     {
         hasHat = State;
     }
-    public bool HasPlayerTheHat()
-    {
-        return hasHat;
-    }
     #endregion
 
     #region Animation events: puff, deflate, flatten

@@ -15,7 +15,6 @@ namespace Unity.Netcode
 {
     public class NetworkClient
     {
-        public ulong ClientId;
         public NetworkObject PlayerObject;
     }
 
@@ -81,7 +80,7 @@ namespace Unity.Netcode
         // Host's part: a further client connects
         public void ConnectClient(ulong id)
         {
-            ConnectedClients[id] = new NetworkClient { ClientId = id };
+            ConnectedClients[id] = new NetworkClient();
             OnClientConnectedCallback?.Invoke(id);
         }
 
@@ -158,7 +157,6 @@ namespace Unity.Netcode
     {
         public ulong OwnerClientId { get; private set; }
         public bool IsSpawned { get; private set; }
-        public bool IsOwner => NetworkManager.Singleton != null && OwnerClientId == NetworkManager.Singleton.LocalClientId;
 
         public void Spawn(bool destroyWithScene = false) => DoSpawn(NetworkManager.ServerClientId);
 
@@ -178,7 +176,6 @@ namespace Unity.Netcode
         public void Despawn(bool destroy = true)
         {
             IsSpawned = false;
-            foreach (var b in GetComponentsInChildren<NetworkBehaviour>()) b.OnNetworkDespawn();
             if (destroy) Destroy(gameObject);
         }
     }
@@ -223,24 +220,19 @@ namespace Unity.Netcode
         public bool IsHost => NetworkManager != null && NetworkManager.IsHost;
 
         public virtual void OnNetworkSpawn() { }
-        public virtual void OnNetworkDespawn() { }
     }
 
-    public enum NetworkVariableReadPermission { Everyone, Owner }
+    public enum NetworkVariableReadPermission { Everyone }
     public enum NetworkVariableWritePermission { Server, Owner }
 
     public class NetworkVariable<T>
     {
         public T Value { get; set; }
-        public NetworkVariableReadPermission ReadPerm { get; }
-        public NetworkVariableWritePermission WritePerm { get; }
 
         public NetworkVariable(T value = default, NetworkVariableReadPermission readPerm = NetworkVariableReadPermission.Everyone,
             NetworkVariableWritePermission writePerm = NetworkVariableWritePermission.Server)
         {
             Value = value;
-            ReadPerm = readPerm;
-            WritePerm = writePerm;
         }
     }
 
@@ -338,18 +330,9 @@ namespace Unity.Networking.Transport.Relay
     public struct RelayServerData
     {
         public Guid AllocationId { get; }
-        public string ConnectionType { get; }
 
-        public RelayServerData(Allocation allocation, string connectionType)
-        {
-            AllocationId = allocation.AllocationId;
-            ConnectionType = connectionType;
-        }
+        public RelayServerData(Allocation allocation, string connectionType) { AllocationId = allocation.AllocationId; }
 
-        public RelayServerData(JoinAllocation allocation, string connectionType)
-        {
-            AllocationId = allocation.AllocationId;
-            ConnectionType = connectionType;
-        }
+        public RelayServerData(JoinAllocation allocation, string connectionType) { AllocationId = allocation.AllocationId; }
     }
 }

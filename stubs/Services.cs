@@ -13,7 +13,7 @@ using Unity.Services.Lobbies.Models;
 
 namespace Unity.Services.Core
 {
-    public enum ServicesInitializationState { Uninitialized, Initializing, Initialized }
+    public enum ServicesInitializationState { Uninitialized, Initialized }
 
     public class InitializationOptions
     {
@@ -54,20 +54,17 @@ namespace Unity.Services.Authentication
         public static AuthenticationService Instance { get; internal set; } = new AuthenticationService();
         public bool IsSignedIn { get; private set; }
         public string Profile { get; private set; } = "default";
-        public string PlayerId { get; private set; }
 
         // Always succeeds, under the profile the services were initialised with
         public async Task SignInAnonymouslyAsync()
         {
             Profile = Core.UnityServices.Profile ?? "default";
-            PlayerId = "player-" + Profile;
             IsSignedIn = true;
         }
 
         public void SignOut(bool clearCredentials = false)
         {
             IsSignedIn = false;
-            PlayerId = null;
         }
     }
 }
@@ -77,8 +74,6 @@ namespace Unity.Services.Relay.Models
     public class Allocation
     {
         public Guid AllocationId { get; set; }
-        public string Region { get; set; }
-        public int MaxConnections { get; set; }
     }
 
     // Bound to the host's allocation of the join code
@@ -114,7 +109,7 @@ namespace Unity.Services.Relay
 
         public async Task<Allocation> CreateAllocationAsync(int maxConnections, string region = null)
         {
-            var a = new Allocation { AllocationId = Guid.NewGuid(), MaxConnections = maxConnections, Region = string.IsNullOrEmpty(region) ? "europe-north1" : region };
+            var a = new Allocation { AllocationId = Guid.NewGuid() };
             Allocations.Add(a);
             return a;
         }
@@ -138,19 +133,17 @@ namespace Unity.Services.Lobbies.Models
 {
     public class DataObject
     {
-        public enum VisibilityOptions { Public, Member, Private }
-        public VisibilityOptions Visibility { get; }
+        public enum VisibilityOptions { Member }
         public string Value { get; }
-        public DataObject(VisibilityOptions visibility, string value) { Visibility = visibility; Value = value; }
+        public DataObject(VisibilityOptions visibility, string value) { Value = value; }
     }
 
-    public class Player { public string Id { get; set; } }
+    public class Player { }
 
     public class Lobby
     {
         public string Id { get; set; }
         public string LobbyCode { get; set; }
-        public string Name { get; set; }
         public int MaxPlayers { get; set; }
         public bool IsPrivate { get; set; }
         public Dictionary<string, DataObject> Data { get; set; }
@@ -179,10 +172,6 @@ namespace Unity.Services.Lobbies
         public LobbyServiceException(LobbyExceptionReason reason, string message) : base(message) { Reason = reason; }
     }
 
-    public class QueryLobbiesOptions { }
-    public class QuickJoinLobbyOptions { }
-    public class JoinLobbyByCodeOptions { }
-
     public class LobbyService
     {
         public static LobbyService Instance { get; internal set; } = new LobbyService();
@@ -193,21 +182,21 @@ namespace Unity.Services.Lobbies
             string id = Guid.NewGuid().ToString("N");
             var lobby = new Lobby
             {
-                Id = id, LobbyCode = id.Substring(0, 6).ToUpperInvariant(), Name = lobbyName, MaxPlayers = maxPlayers,
+                Id = id, LobbyCode = id.Substring(0, 6).ToUpperInvariant(), MaxPlayers = maxPlayers,
                 IsPrivate = options?.IsPrivate ?? false, Data = options?.Data ?? new Dictionary<string, DataObject>(),
             };
             Lobbies.Add(lobby);
             return Join(lobby);
         }
 
-        public Task<QueryResponse> QueryLobbiesAsync(QueryLobbiesOptions options = null) =>
+        public Task<QueryResponse> QueryLobbiesAsync() =>
             Task.FromResult(new QueryResponse { Results = Lobbies.Where(l => !l.IsPrivate).ToList() });
 
-        public async Task<Lobby> QuickJoinLobbyAsync(QuickJoinLobbyOptions options = null) =>
+        public async Task<Lobby> QuickJoinLobbyAsync() =>
             Join(Lobbies.FirstOrDefault(l => !l.IsPrivate && l.Players.Count < l.MaxPlayers)
                  ?? throw new LobbyServiceException(LobbyExceptionReason.NoOpenLobbies, "No open lobbies"));
 
-        public async Task<Lobby> JoinLobbyByCodeAsync(string lobbyCode, JoinLobbyByCodeOptions options = null) =>
+        public async Task<Lobby> JoinLobbyByCodeAsync(string lobbyCode) =>
             Join(Lobbies.FirstOrDefault(l => l.LobbyCode == lobbyCode)
                  ?? throw new LobbyServiceException(LobbyExceptionReason.LobbyNotFound, "Lobby not found: " + lobbyCode));
 
@@ -219,7 +208,7 @@ namespace Unity.Services.Lobbies
 
         private Lobby Join(Lobby lobby)
         {
-            lobby.Players.Add(new Player { Id = AuthenticationService.Instance.PlayerId });
+            lobby.Players.Add(new Player());
             return lobby;
         }
     }

@@ -29,13 +29,10 @@ namespace UnityEngine
         // Collections compare by reference, so a destroyed object is never taken for another.
         public override bool Equals(object o) => ReferenceEquals(this, o);
         public override int GetHashCode() => base.GetHashCode();
-        public override string ToString() => name;
 
         public static T Instantiate<T>(T original) where T : Object => Cloner.Clone(original, null, false, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => Cloner.Clone(original, null, false, (position, rotation));
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-            => Cloner.Clone(original, parent, true, (position, rotation));
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays = false) where T : Object
             => Cloner.Clone(original, parent, worldPositionStays, null);
 
@@ -64,7 +61,6 @@ namespace UnityEngine
         public string tag = "Untagged";
         public int layer;
         public Transform transform { get; }
-        public GameObject gameObject => this;
 
         public GameObject(string name = "GameObject") : this(name, false) { }
         internal GameObject(string name, bool prefab)
@@ -86,7 +82,6 @@ namespace UnityEngine
             ActiveSelf = value;
             if (value) Engine.Wake(this);
         }
-        public bool CompareTag(string t) => tag == t;
         internal void SetActiveSilently(bool value) => ActiveSelf = value;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -136,7 +131,7 @@ namespace UnityEngine
         internal GameObject Owner;
         public GameObject gameObject => Owner;
         public Transform transform => Owner.transform;
-        public string tag { get => Owner.tag; set => Owner.tag = value; }
+        public string tag => Owner.tag;
         public override string name { get => Owner.name; set => Owner.name = value; }
         public T GetComponent<T>() => Owner.GetComponent<T>();
         public bool TryGetComponent<T>(out T component) => Owner.TryGetComponent(out component);
@@ -152,7 +147,7 @@ namespace UnityEngine
         public Quaternion localRotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent { get => Parent; set => SetParent(value); }
+        public Transform parent => Parent;
         public Transform root => Parent is null ? this : Parent.root;
         public int childCount => Children.Count;
         public Transform GetChild(int index) => Children[index];
@@ -176,7 +171,6 @@ namespace UnityEngine
             set => localRotation = Parent is null ? value : Quaternion.Inverse(Parent.rotation) * value;
         }
         public Vector3 eulerAngles => rotation.eulerAngles;
-        public Vector3 forward => rotation * Vector3.forward;
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
 
         internal void SetParentSilently(Transform newParent) => Parent = newParent;
@@ -213,17 +207,15 @@ namespace UnityEngine
         {
             foreach (var c in Engine.Routines.Where(c => c.Owner == (object)this && c.Name == methodName)) c.Done = true;
         }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Done = true; }
         public static void print(object message) => Debug.Log(message);
     }
 
-    public class YieldInstruction { }
-    public class WaitForSeconds : YieldInstruction
+    public class WaitForSeconds
     {
         public readonly float Seconds;
         public WaitForSeconds(float seconds) { Seconds = seconds; }
     }
-    public class Coroutine : YieldInstruction
+    public class Coroutine
     {
         internal MonoBehaviour Owner;
         internal IEnumerator Routine;
@@ -464,7 +456,7 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
     public struct Scene { public string name; }
 
     public static class SceneManager
@@ -478,9 +470,8 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
-            if (mode == LoadSceneMode.Single)
-                foreach (var go in Engine.All.Where(g => g.transform.parent is null && !g.KeepOnLoad).ToList())
-                    Engine.DestroyNow(go);
+            foreach (var go in Engine.All.Where(g => g.transform.parent is null && !g.KeepOnLoad).ToList())
+                Engine.DestroyNow(go);
             Active = sceneName;
             Builders[sceneName]();
         }

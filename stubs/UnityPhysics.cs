@@ -7,15 +7,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
-
-    [Flags]
-    public enum RigidbodyConstraints
-    {
-        None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8,
-        FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
-        FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
-    }
+    public enum RigidbodyConstraints { None = 0, FreezeRotation = 112 }
 
     public class Collider : Component
     {
@@ -58,25 +50,15 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity, angularVelocity;
-        public float mass = 1, drag, angularDrag = 0.05f;
+        public float mass = 1, drag;
         public bool isKinematic;
         // Off unless the scene turns it on: there is no floor here
         public bool useGravity;
         public RigidbodyConstraints constraints;
         Vector3 Force, Torque;
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            if (mode == ForceMode.Force) Force += force / mass;
-            else if (mode == ForceMode.Acceleration) Force += force;
-            else if (mode == ForceMode.Impulse) velocity += force / mass;
-            else velocity += force;
-        }
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
-        {
-            if (mode == ForceMode.Force || mode == ForceMode.Acceleration) Torque += torque;
-            else angularVelocity += torque;
-        }
+        public void AddForce(Vector3 force) => Force += force / mass;
+        public void AddTorque(Vector3 torque) => Torque += torque;
 
         internal void Step(float dt)
         {
@@ -85,14 +67,10 @@ namespace UnityEngine
             if (useGravity) velocity += Vector3.down * 9.81f * dt;
             angularVelocity += Torque * dt;
             Force = Torque = Vector3.zero;
-            if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) velocity.x = 0;
-            if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) velocity.y = 0;
-            if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) velocity.z = 0;
             velocity *= Mathf.Max(0, 1 - drag * dt);
-            angularVelocity *= Mathf.Max(0, 1 - angularDrag * dt);
             if (angularVelocity.magnitude > 7) angularVelocity = angularVelocity.normalized * 7;
             transform.position += velocity * dt;
-            if ((constraints & RigidbodyConstraints.FreezeRotation) != RigidbodyConstraints.FreezeRotation)
+            if (constraints != RigidbodyConstraints.FreezeRotation)
                 transform.rotation = Quaternion.Euler(angularVelocity * dt * Mathf.Rad2Deg) * transform.rotation;
         }
     }
@@ -101,7 +79,6 @@ namespace UnityEngine
     {
         public Collider collider;
         public Vector3 point;
-        public float distance;
         public Transform transform => collider?.transform;
     }
 
@@ -166,7 +143,7 @@ namespace UnityEngine
                     if (c.Distance(origin + dir * t) < c.Radius)
                     {
                         best = t;
-                        hitInfo = new RaycastHit { collider = c, point = origin + dir * t, distance = t };
+                        hitInfo = new RaycastHit { collider = c, point = origin + dir * t };
                         break;
                     }
             }
@@ -174,10 +151,7 @@ namespace UnityEngine
         }
     }
 
-    public enum KeyCode
-    {
-        None, Escape, Space, Return, W, A, S, D
-    }
+    public enum KeyCode { Escape, W, A, S, D }
 
     /// <summary>Input the host sets; Down and Up hold for one frame.</summary>
     public static class Input
@@ -226,7 +200,6 @@ namespace UnityEngine
     {
         public bool isPlaying { get; private set; }
         public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
     }
 
     public class AudioSource : Behaviour

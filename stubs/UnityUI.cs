@@ -48,21 +48,13 @@ namespace UnityEngine.UI
 
     public class Slider : MonoBehaviour
     {
-        public class SliderEvent : UnityEvent<float> { }
         public float minValue, maxValue = 1;
         public bool wholeNumbers;
         [SerializeField] float Value;
-        public SliderEvent onValueChanged { get; } = new SliderEvent();
         public float value
         {
             get => Value;
-            set
-            {
-                float v = Mathf.Clamp(wholeNumbers ? Mathf.RoundToInt(value) : value, minValue, maxValue);
-                if (v == Value) return;
-                Value = v;
-                onValueChanged.Invoke(v);
-            }
+            set => Value = Mathf.Clamp(wholeNumbers ? Mathf.RoundToInt(value) : value, minValue, maxValue);
         }
     }
 
@@ -73,7 +65,6 @@ namespace UnityEngine.UI
         public DropdownEvent onValueChanged { get; } = new DropdownEvent();
         public int value
         {
-            get => Value;
             set { if (value == Value) return; Value = value; onValueChanged.Invoke(value); }
         }
     }
