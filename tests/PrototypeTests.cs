@@ -1,4 +1,3 @@
-using System.Reflection;
 using Unity.Netcode;
 using Unity.Netcode.Components;
 using UnityEngine;
