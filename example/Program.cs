@@ -89,7 +89,7 @@ public static class Program
         Show("After one throw each");
     }
 
-        static void Press(string button, float wait)
+    static void Press(string button, float wait)
     {
         if (button == "mouse") Input.SetMouseButton(0, true); else Input.SetButton(button, true);
         Engine.Frame();
