@@ -69,6 +69,7 @@ public partial class CakePartyManager : NetworkBehaviour
                 }
             }
         }
+        NetManager.UnregistPlayers.RemoveAll(Player => Player.OwnerClientId == client);
     };
 
     // Подключение к игре

@@ -440,6 +440,7 @@ public partial class PlayerCtrl : NetworkBehaviour
         if (Code < 0)
         {
             PlayerNetworkObject.Despawn();
+            return;
         }
         PlayerID = Code;
         SetPlayerIDClientRpc(Code, SpecificClient(PlayerNetworkObject));

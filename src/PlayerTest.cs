@@ -126,6 +126,15 @@ public class PlayerTest : NetworkBehaviour
         GetAppleClientRpc(AppleRef, DirectionForce);
     }
 
+    [ServerRpc(RequireOwnership = true)]
+    private void DespawnAppleServerRpc(NetworkObjectReference AppleRef)
+    {
+        if (AppleRef.TryGet(out NetworkObject Apple))
+        {
+            Apple.Despawn();
+        }
+    }
+
     [ClientRpc]
     private void GetAppleClientRpc(NetworkObjectReference PlayerRef, NetworkObjectReference AppleRef)
     {
@@ -249,7 +258,15 @@ public class PlayerTest : NetworkBehaviour
         if(!IsOwner) return;
         if (other.tag == "Apple")
         {
-            Destroy(other.gameObject);
+            // A spawned apple is removed by the server for every client; a local one here.
+            if (other.TryGetComponent(out NetworkObject Apple) && Apple.IsSpawned)
+            {
+                DespawnAppleServerRpc(Apple);
+            }
+            else
+            {
+                Destroy(other.gameObject);
+            }
             Health -= 10;
             HealtTxt.text = Health.ToString();
             if (Health <= 0)

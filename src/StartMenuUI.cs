@@ -140,7 +140,7 @@ public class StartMenuUI : NetworkBehaviour
             await AuthenticationService.Instance.SignInAnonymouslyAsync();
             LoadScreen.SetActive(false);
         }
-        catch (LobbyServiceException e)
+        catch (RequestFailedException e)
         {
             ErrorNet.SetActive(true);
             LoadScreen.SetActive(false);
@@ -166,7 +166,7 @@ public class StartMenuUI : NetworkBehaviour
             }
             LoadScreen.SetActive(false);
         }
-        catch (LobbyServiceException e)
+        catch (RequestFailedException e)
         {
             ErrorNet.SetActive(true);
             LoadScreen.SetActive(false);
@@ -221,7 +221,7 @@ public class StartMenuUI : NetworkBehaviour
         // screen until StartGameBtn is pressed.
         StartGame();
         }
-        catch (LobbyServiceException e)
+        catch (RequestFailedException e)
         {
             ErrorNet.SetActive(true);
             LoadScreen.SetActive(false);
@@ -267,7 +267,7 @@ public class StartMenuUI : NetworkBehaviour
         // Players join with the lobby code, not the Relay code, which stays hidden in member data.
         JoinCodeTxt.text = lobby.LobbyCode;
         }
-        catch (LobbyServiceException e)
+        catch (RequestFailedException e)
         {
             ErrorNet.SetActive(true);
             LoadScreen.SetActive(false);
@@ -288,7 +288,7 @@ public class StartMenuUI : NetworkBehaviour
             
             
         }
-        catch (LobbyServiceException e)
+        catch (RequestFailedException e)
         {
             // This code is treated as "no lobby to quick-join" and gets its own message.
             if (e.ErrorCode == 16006)
@@ -318,7 +318,7 @@ public class StartMenuUI : NetworkBehaviour
             NetworkManager.Singleton.StartClient();
  
         }
-        catch (LobbyServiceException e)
+        catch (RequestFailedException e)
         {
             Debug.Log(e);
             LoadScreen.SetActive(false);

@@ -115,6 +115,8 @@ public class Turret : MonoBehaviour
         Vector3 retVec = Vector3.zero;
         // Starting at the throw length means players farther away than that are never chosen.
         float minDist = ItemBehaviour.ThrowLength;
+        // A player who left the game leaves a destroyed transform behind.
+        PlayersTransform.RemoveAll(Player => Player == null);
 
         foreach (Transform Player in PlayersTransform)
         {

@@ -33,10 +33,21 @@ namespace Unity.Services.Core
         }
     }
 
+    // Base of the services' errors: a request that failed, with the service's error code
+    public class RequestFailedException : Exception
+    {
+        public int ErrorCode { get; }
+        public RequestFailedException(int errorCode, string message) : base(message) { ErrorCode = errorCode; }
+    }
+
     public static class StandInState
     {
+        // While set, sign-in fails as it does with no network
+        public static bool Offline;
+
         public static void Reset()
         {
+            Offline = false;
             Unity.Netcode.NetworkManager.ResetStatics();
             UnityServices.State = ServicesInitializationState.Uninitialized;
             UnityServices.Profile = null;
@@ -49,15 +60,18 @@ namespace Unity.Services.Core
 
 namespace Unity.Services.Authentication
 {
+    public class AuthenticationException : Core.RequestFailedException { public AuthenticationException(int errorCode, string message) : base(errorCode, message) { } }
+
     public class AuthenticationService
     {
         public static AuthenticationService Instance { get; internal set; } = new AuthenticationService();
         public bool IsSignedIn { get; private set; }
         public string Profile { get; private set; } = "default";
 
-        // Always succeeds, under the profile the services were initialised with
+        // Succeeds unless offline, under the profile the services were initialised with
         public async Task SignInAnonymouslyAsync()
         {
+            if (Core.StandInState.Offline) throw new AuthenticationException(0, "No connection to the sign-in service");
             Profile = Core.UnityServices.Profile ?? "default";
             IsSignedIn = true;
         }
@@ -91,7 +105,7 @@ namespace Unity.Services.Relay.Models
 
 namespace Unity.Services.Relay
 {
-    public class RelayServiceException : Exception { public RelayServiceException(string message) : base(message) { } }
+    public class RelayServiceException : Core.RequestFailedException { public RelayServiceException(string message) : base(404, message) { } }
 
     public static class Relay { public static RelayService Instance => RelayService.Instance; }
 
@@ -165,11 +179,9 @@ namespace Unity.Services.Lobbies
 {
     public enum LobbyExceptionReason { LobbyNotFound = 16001, NoOpenLobbies = 16006 }
 
-    public class LobbyServiceException : Exception
+    public class LobbyServiceException : Core.RequestFailedException
     {
-        public LobbyExceptionReason Reason { get; }
-        public int ErrorCode => (int)Reason;
-        public LobbyServiceException(LobbyExceptionReason reason, string message) : base(message) { Reason = reason; }
+        public LobbyServiceException(LobbyExceptionReason reason, string message) : base((int)reason, message) { }
     }
 
     public class LobbyService

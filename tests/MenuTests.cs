@@ -2,6 +2,7 @@ using System.Reflection;
 using Unity.Netcode;
 using Unity.Netcode.Transports.UTP;
 using Unity.Services.Authentication;
+using Unity.Services.Core;
 using Unity.Services.Lobbies;
 using Unity.Services.Lobbies.Models;
 using Unity.Services.Relay;
@@ -62,6 +63,13 @@ public class MenuTests
         Scenes.Click("ReloadBtn");
         Assert.True(AuthenticationService.Instance.IsSignedIn);
         Assert.Equal("Carol", AuthenticationService.Instance.Profile);
+
+        // A failed sign-in shows the network error and hides the loading screen
+        Fixture.Load("StartMenu");
+        StandInState.Offline = true;
+        Scenes.Click("NetBtn");
+        Assert.True(Screen("ErrorNet").activeSelf);
+        Assert.False(Screen("LoadScreen").activeSelf);
     }
 
     [Fact]
@@ -127,6 +135,15 @@ public class MenuTests
 
         SceneManager.LoadScene("StartMenu");
         Engine.Frame();
+
+        // A lobby whose relay allocation is gone shows the error and hides the loading screen
+        var options = new CreateLobbyOptions { IsPrivate = true, Data = new() { { "BCPp", new DataObject(DataObject.VisibilityOptions.Member, "GONE00") } } };
+        Scenes.Field("JoinCodeIF").text = LobbyService.Instance.CreateLobbyAsync("Old", 6, options).Result.LobbyCode;
+        Scenes.Click("JoinPrivateLobbyBtn");
+        Assert.True(Screen("ErrorMessage").activeSelf);
+        Assert.False(Screen("LoadScreen").activeSelf);
+        Screen("ErrorMessage").SetActive(false);
+
         Scenes.Field("JoinCodeIF").text = "WRONG1";
         Scenes.Click("JoinPrivateLobbyBtn");
         Assert.True(Screen("ErrorMessage").activeSelf);

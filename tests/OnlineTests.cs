@@ -114,6 +114,10 @@ public class OnlineTests
         Assert.Equal(6, late.GetPlayerID());
         Assert.Equal(2, List<string>("PlayersNames").Count);
 
+        // A parked player who leaves before the reset is not registered, this reset or the next
+        Join(3);
+        Net.DisconnectClient(3);
+
         Manager.AddPointsToPlayer(0, 3);
         GameObject pillow = new GameObject("Pillow") { tag = "Obstacle" };
         Click("ResetBtn");
@@ -123,6 +127,8 @@ public class OnlineTests
         Assert.True(pillow == null);
         Assert.Equal(2, late.GetPlayerID());
         Assert.Equal(new[] { 0, 0, 0 }, List<int>("PlayersPoints"));
+        Click("ResetBtn");
+        Assert.Equal(3, List<string>("PlayersNames").Count);
     }
 
     [Fact]

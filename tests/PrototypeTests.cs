@@ -70,6 +70,11 @@ public class PrototypeTests
         Assert.Equal(2000 * Time.fixedDeltaTime, apple.GetComponent<Rigidbody>().velocity.z, 3); // thrown once, mass 1
         Assert.Equal(-2000 * Time.fixedDeltaTime, remoteApple.GetComponent<Rigidbody>().velocity.x, 3);
 
+        // The remote owner's hit has the server remove the spawned apple for everyone
+        Net.DeliverServerRpc(1, remote, "DespawnAppleServerRpc", remoteApple.GetComponent<NetworkObject>());
+        Engine.Frame();
+        Assert.True(remoteApple == null);
+
         Engine.Run(1);
         Assert.Equal("90", Health(player));
         Volleys(9);
