@@ -40,11 +40,11 @@ public partial class CakePartyManager : NetworkBehaviour
 
     private System.Action<ulong> ClientDissconnectBehaviour = delegate (ulong client)
     {
-        var NetManager = FindObjectOfType<CakePartyManager>();
+        var cakePartyManager = FindObjectOfType<CakePartyManager>();
 
         // If the host or this machine itself is the one disconnecting, the whole session is torn
         // down and the menu scene loaded.
-        if (client == NetManager.OwnerClientId || client == NetManager.NetworkManager.LocalClientId)
+        if (client == cakePartyManager.OwnerClientId || client == cakePartyManager.NetworkManager.LocalClientId)
         {
             // Выключаем игру
             NetworkManager.Singleton.Shutdown();
@@ -61,15 +61,15 @@ public partial class CakePartyManager : NetworkBehaviour
         {
             // The loop keeps running after DeletePlayer removes an entry, so the next player
             // slides into index i and is not checked.
-            for (int i = 0; i < NetManager.PlayersInGame.Count; i++)
+            for (int i = 0; i < cakePartyManager.PlayersInGame.Count; i++)
             {
-                if (NetManager.PlayersInGame[i].OwnerClientId == client)
+                if (cakePartyManager.PlayersInGame[i].OwnerClientId == client)
                 {
-                    NetManager.DeletePlayer(i);
+                    cakePartyManager.DeletePlayer(i);
                 }
             }
         }
-        NetManager.UnregistPlayers.RemoveAll(Player => Player.OwnerClientId == client);
+        cakePartyManager.UnregistPlayers.RemoveAll(Player => Player.OwnerClientId == client);
     };
 
     // Подключение к игре
@@ -327,20 +327,20 @@ public partial class CakePartyManager : NetworkBehaviour
     {
         // Linear search for the lowest character index no player holds, e.g. taken {0,2,1} gives
         // 3.
-        int rnd = 0;
+        int FreeCharacter = 0;
 
         for (int i = 0; i < PlayersCharacters.Count; i++)
         {
-            if (rnd == PlayersCharacters[i])
+            if (FreeCharacter == PlayersCharacters[i])
             {
-                rnd++;
+                FreeCharacter++;
                 // After a bump the scan restarts from the first entry (i becomes 0 after ++),
                 // because an earlier entry may now match the new candidate.
                 i = -1;
             }
         }
 
-        return rnd;
+        return FreeCharacter;
     }
 
     // Отправляет каждому клиенту информацию о каждом игроке
@@ -556,7 +556,7 @@ public partial class CakePartyManager : NetworkBehaviour
 
         PlayerUI.ShowHidePrepareScreen(State);
         PlayerUI.ShowHideEndScreen(false);
-        PlayerUI.ResetPlayersEndDate();
+        PlayerUI.ResetPlayersEndData();
     }
 
     // Установка отключения музыки игроку 
@@ -713,12 +713,12 @@ public partial class CakePartyManager : NetworkBehaviour
 
         // Each axis is -1, 0 or 1 and the magnitude 5..29 thousand, e.g. (1,0,-1)*12*1000 =
         // (12000,0,-12000); Random.Range with ints excludes the upper bound.
-        Vector3 DirectionForce = new Vector3(UnityEngine.Random.Range(-1, 2), UnityEngine.Random.Range(-1, 2), UnityEngine.Random.Range(-1, 2)) * UnityEngine.Random.Range(5, 30) * 1000;
-        Vector3 TorqueForce = new Vector3(UnityEngine.Random.Range(-1, 2), UnityEngine.Random.Range(-1, 2), UnityEngine.Random.Range(-1, 2));
+        Vector3 TorqueForce = new Vector3(UnityEngine.Random.Range(-1, 2), UnityEngine.Random.Range(-1, 2), UnityEngine.Random.Range(-1, 2)) * UnityEngine.Random.Range(5, 30) * 1000;
+        Vector3 DirectionForce = new Vector3(UnityEngine.Random.Range(-1, 2), UnityEngine.Random.Range(-1, 2), UnityEngine.Random.Range(-1, 2));
 
         // ThrowHatCheck only sends when this object is both owner and server, so a hat dropped by
         // a leaving player is thrown only on the host.
-        ThrowHatCheck(hatOfApplejack.transform.position, TorqueForce, DirectionForce);
+        ThrowHatCheck(hatOfApplejack.transform.position, DirectionForce, TorqueForce);
     }
 
     // ----------------
@@ -727,8 +727,6 @@ public partial class CakePartyManager : NetworkBehaviour
     private ClientRpcParams SpecificClient(NetworkObject PlayerNetworkObject)
     {
         ClientRpcParams clientRpcParams = new ClientRpcParams();
-        // Direction and torque are passed swapped here: the scaled random vector goes in as the
-        // torque and the unit-range vector as the direction force.
         ClientRpcSendParams clientRpcSendParams = new ClientRpcSendParams();
 
         // The RPC goes only to the client that owns the given player object.

@@ -76,18 +76,15 @@ public class CakePartyManagerLocal : MonoBehaviour
         // Apply Spawnpoint
         for (int i = 0; i < PlayersInGame.Count; i++)
         {
-            PlayersInGame[i].GetComponent<PlayerCtrlLocal>().SetPlayerPosition(SpawnPoints[i]);
+            PlayersInGame[i].SetPlayerPosition(SpawnPoints[i]);
             // Rebuilds every player's model from the character chosen during preparation.
             ChangeCharacter((CharacterList)PlayersCharacters[i],PlayersInGame[i]);     
         }
     }
     public void BeginTheGame()
     {
-        // TimeLeft counts seconds but is set from the same value passed to SetTimeToPlay as
-        // minutes.
         TimeLeft = PlayerUI.GetTimeToPlay();
-        int Minutes = PlayerUI.GetTimeToPlay();
-        PlayerUI.SetTimeToPlay(Minutes);
+        PlayerUI.SetTimeToPlay(TimeLeft);
 
         StartCoroutine("TimeLeftCounter");
         foreach (PlayerCtrlLocal P in PlayersInGame)
@@ -206,7 +203,7 @@ public class CakePartyManagerLocal : MonoBehaviour
     {
         PlayerUI.ShowHidePrepareScreen(State);
         PlayerUI.ShowHideEndScreen(false);
-        PlayerUI.ResetPlayersEndDate();
+        PlayerUI.ResetPlayersEndData();
     }
     void ResetPlayersPointsList()
     {
@@ -232,10 +229,10 @@ public class CakePartyManagerLocal : MonoBehaviour
         Destroy(SquishCtrl.GetChild(0).GetChild(0).gameObject);
         Destroy(SquishCtrl.GetChild(1).GetChild(0).gameObject);
 
-        Instantiate<GameObject>(ChibiPrefabs[(int)Character], SquishCtrl.GetChild(0).transform);
+        Instantiate<GameObject>(ChibiPrefabs[(int)Character], SquishCtrl.GetChild(0));
         SquishCtrl.GetChild(0).gameObject.SetActive(true);
 
-        Instantiate<GameObject>(PuffedPrefabs[(int)Character], SquishCtrl.GetChild(1).transform);
+        Instantiate<GameObject>(PuffedPrefabs[(int)Character], SquishCtrl.GetChild(1));
         SquishCtrl.GetChild(1).gameObject.SetActive(false);
         SquishCtrl.GetComponent<PlayerCtrlLocal>().Deflated();
 
@@ -258,9 +255,9 @@ public class CakePartyManagerLocal : MonoBehaviour
     {
         // Each axis is -1, 0 or 1, giving a diagonal or axis direction scaled by 5000 to 29000; it
         // can also be zero.
-        Vector3 throwPosition = new Vector3(Random.Range(-1, 2), Random.Range(-1, 2), Random.Range(-1, 2)) * Random.Range(5, 30) * 1000 ;
+        Vector3 throwTorque = new Vector3(Random.Range(-1, 2), Random.Range(-1, 2), Random.Range(-1, 2)) * Random.Range(5, 30) * 1000 ;
         Vector3 throwDirection = new Vector3(Random.Range(-1, 2), Random.Range(-1, 2), Random.Range(-1, 2));
-        hatOfApplejack.ThrowHatAway(hatOfApplejack.transform.position, throwDirection ,throwPosition);
+        hatOfApplejack.ThrowHatAway(hatOfApplejack.transform.position, throwDirection ,throwTorque);
     }
     /// <summary>
     /// Ticks once a second; the final update and the round end run inside the loop because the

@@ -171,7 +171,7 @@ public class UICtrl : MonoBehaviour
         EndRowsCount++;
     }
 
-    public void ResetPlayersEndDate()
+    public void ResetPlayersEndData()
     {
         for (int i = 0; i < EndRows.Count; i++)
         {

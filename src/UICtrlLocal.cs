@@ -101,7 +101,7 @@ public class UICtrlLocal : MonoBehaviour
         EndRowsCount++;
     }
 
-    public void ResetPlayersEndDate()
+    public void ResetPlayersEndData()
     {
         for (int i = 0; i < EndRows.Count; i++)
         {
