@@ -27,16 +27,11 @@ public class BonusManagerLocal : MonoBehaviour
         AllBonuses[BonusId].GetComponent<Collider>().enabled = false;
         AllBonuses[BonusId].GetComponent<MeshRenderer>().enabled = false;
 
-        AllBonuses[BonusId].GetComponent<Collider>().enabled = false;
-        AllBonuses[BonusId].GetComponent<MeshRenderer>().enabled = false;
-
         StartCoroutine(BonusCoolDown(BonusId));
     }
 
     private void ActivateBonus(int BonusId)
     {
-        AllBonuses[BonusId].GetComponent<Collider>().enabled = true;
-        AllBonuses[BonusId].GetComponent<MeshRenderer>().enabled = true;
         AllBonuses[BonusId].GetComponent<Collider>().enabled = true;
         AllBonuses[BonusId].GetComponent<MeshRenderer>().enabled = true;
     }
