@@ -98,15 +98,15 @@ public class PlayerTest : NetworkBehaviour
         if(!IsServer && !IsHost) return;
         // The apple spawns 3 units above the given position. It must be spawned before it can be
         // referenced in the RPCs below.
-        var Thing = Instantiate(Apple, Position + Vector3.up * 3, Quaternion.identity);
-        Thing.GetComponent<NetworkObject>().Spawn(); 
+        var NewApple = Instantiate(Apple, Position + Vector3.up * 3, Quaternion.identity);
+        NewApple.GetComponent<NetworkObject>().Spawn(); 
         
-        Thing.GetComponent<AppleTest>().SetParentTransform(transform);
+        NewApple.GetComponent<AppleTest>().SetParentTransform(transform);
         
         // This overload takes two references and parents the apple to this player on every client.
-        GetAppleClientRpc(NetworkObject, Thing.GetComponent<NetworkObject>());
+        GetAppleClientRpc(NetworkObject, NewApple.GetComponent<NetworkObject>());
         // Only the owning client receives the apple as its throwable.
-        GetAppleToThrowClientRpc(Thing.GetComponent<NetworkObject>(), new ClientRpcParams
+        GetAppleToThrowClientRpc(NewApple.GetComponent<NetworkObject>(), new ClientRpcParams
         {
             Send = new ClientRpcSendParams
             {
@@ -204,10 +204,10 @@ public class PlayerTest : NetworkBehaviour
 
     private void TargetingByMouse()
     {
-        var Stick = Input.mousePosition - Camera.main.WorldToScreenPoint(transform.position);
+        var MouseOffset = Input.mousePosition - Camera.main.WorldToScreenPoint(transform.position);
         // Atan2(x, y), rather than (y, x), gives an angle from screen-up. This maps onto a yaw
         // around the world Y axis.
-        var RotY = Mathf.Atan2(Stick.x, Stick.y) * Mathf.Rad2Deg;
+        var RotY = Mathf.Atan2(MouseOffset.x, MouseOffset.y) * Mathf.Rad2Deg;
         transform.rotation = Quaternion.Euler(0, RotY, 0);
     }
 

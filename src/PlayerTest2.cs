@@ -84,16 +84,16 @@ public class PlayerTest2 : NetworkBehaviour
 
     private void SwitchControllers()
     {
-       Vector2 MouseDir = new Vector2(Input.GetAxis("RHorizontal"),Input.GetAxis("RVertical"));
-        // MouseDir and JoystickDir hold each other's axes: right-stick input above 0.1 switches to
-        // stick aiming, and mouse movement above 0.1 switches back.
-        if (MouseDir.magnitude > 0.1f)
+       Vector2 JoystickDir = new Vector2(Input.GetAxis("RHorizontal"),Input.GetAxis("RVertical"));
+        // Right-stick input above 0.1 switches to stick aiming, and mouse movement above 0.1
+        // switches back.
+        if (JoystickDir.magnitude > 0.1f)
         {
             Targeting = TargetingByJoystick;
             return;
         }
-       Vector2 JoystickDir =new Vector2(Input.GetAxis("Mouse X"),Input.GetAxis("Mouse Y"));
-        if (JoystickDir.magnitude > 0.1f)
+       Vector2 MouseDir =new Vector2(Input.GetAxis("Mouse X"),Input.GetAxis("Mouse Y"));
+        if (MouseDir.magnitude > 0.1f)
         {
             Targeting = TargetingByMouse;
         }
@@ -130,10 +130,10 @@ public class PlayerTest2 : NetworkBehaviour
     }
     private void CameraFollowing()
     {
-        Vector3 NewPOs = new Vector3(0,11,-12);
+        Vector3 Offset = new Vector3(0,11,-12);
         // The camera eases toward a fixed offset of 11 up and 12 back; a factor of deltaTime*10
         // covers about a sixth of the gap per frame at 60 fps.
-        CameraTransform.position = Vector3.Lerp(CameraTransform.position, transform.position+NewPOs, Time.deltaTime*10);
+        CameraTransform.position = Vector3.Lerp(CameraTransform.position, transform.position+Offset, Time.deltaTime*10);
 
     }
 
