@@ -279,10 +279,10 @@ public class StartMenuUI : NetworkBehaviour
     {
         try
         {
-            Lobby queryResponse = await LobbyService.Instance.QuickJoinLobbyAsync();
-            JoinAllocation JoinLobby = await RelayService.Instance.JoinAllocationAsync(queryResponse.Data["BCP"].Value);
+            Lobby lobby = await LobbyService.Instance.QuickJoinLobbyAsync();
+            JoinAllocation allocation = await RelayService.Instance.JoinAllocationAsync(lobby.Data["BCP"].Value);
         Instantiate(new GameObject("Name"), NetworkManager.Singleton.transform).name = NameIF.text;
-            RelayServerData relayServerData = new RelayServerData(JoinLobby,"wss");
+            RelayServerData relayServerData = new RelayServerData(allocation,"wss");
             NetworkManager.Singleton.GetComponent<UnityTransport>().SetRelayServerData(relayServerData);
             NetworkManager.Singleton.StartClient();
             
@@ -311,9 +311,9 @@ public class StartMenuUI : NetworkBehaviour
         try
         {
             Lobby lobby = await LobbyService.Instance.JoinLobbyByCodeAsync(JoinCode);
-            JoinAllocation JoinLobby = await RelayService.Instance.JoinAllocationAsync(lobby.Data["BCPp"].Value);
+            JoinAllocation allocation = await RelayService.Instance.JoinAllocationAsync(lobby.Data["BCPp"].Value);
         Instantiate(new GameObject("Name"), NetworkManager.Singleton.transform).name = NameIF.text;
-            RelayServerData relayServerData = new RelayServerData(JoinLobby,"wss");
+            RelayServerData relayServerData = new RelayServerData(allocation,"wss");
             NetworkManager.Singleton.GetComponent<UnityTransport>().SetRelayServerData(relayServerData);
             NetworkManager.Singleton.StartClient();
  

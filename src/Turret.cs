@@ -75,8 +75,8 @@ public class Turret : MonoBehaviour
         Cannon.rotation = Quaternion.Euler(Vector3.up * TurretRotation);
 
         // Spawns the projectile 4 units ahead of the cannon along its facing.
-        Vector3 ItemShotTransform = Cannon.transform.position + Cannon.TransformDirection(Vector3.forward * 4);
-        GameObject Item = Instantiate(Cupcake, ItemShotTransform, Quaternion.identity);
+        Vector3 ItemShotPosition = Cannon.position + Cannon.TransformDirection(Vector3.forward * 4);
+        GameObject Item = Instantiate(Cupcake, ItemShotPosition, Quaternion.identity);
         // The owner ID is carried in the name, e.g. "Cupcake2" for player 2.
         Item.name = "Cupcake" + OwnerID;
         Item.GetComponent<ItemBehaviour>().FlyTo(Direction);
@@ -94,9 +94,9 @@ public class Turret : MonoBehaviour
         // Squeeze eases twice as fast (0.05 per step) toward z = 0.5 and hands back to the
         // straight animation once z drops below 0.75, so each shot gives one short recoil.
         float LerpSpeed = 0.025f;
-        Cannon.transform.localScale = Vector3.Lerp(Cannon.transform.localScale, new Vector3(1, 1, 0.5f), LerpSpeed * 2);
+        Cannon.localScale = Vector3.Lerp(Cannon.localScale, new Vector3(1, 1, 0.5f), LerpSpeed * 2);
 
-        if (Cannon.transform.localScale.z < 0.75f)
+        if (Cannon.localScale.z < 0.75f)
         {
             cannonAnimation = CannonStraight;
         }
@@ -105,7 +105,7 @@ public class Turret : MonoBehaviour
     private void CannonStraight()
     {
         float LerpSpeed = 0.025f;
-        Cannon.transform.localScale = Vector3.Lerp(Cannon.transform.localScale, Vector3.one, LerpSpeed);
+        Cannon.localScale = Vector3.Lerp(Cannon.localScale, Vector3.one, LerpSpeed);
     }
     #endregion
     #region Methods
@@ -202,17 +202,17 @@ public class Turret : MonoBehaviour
     {
         if (other.tag == "Player")// Is it a Player?
         {
-            if (other.TryGetComponent<PlayerCtrl>(out PlayerCtrl _vHuman))
+            if (other.TryGetComponent<PlayerCtrl>(out PlayerCtrl pl))
             {
-                if (_vHuman.isPlayerPuffed() && _vHuman.isPlayerMoving())
+                if (pl.isPlayerPuffed() && pl.isPlayerMoving())
                 {
                     DestroyObject();
                 }
             }
             else
             {
-                PlayerCtrlLocal _vHumanLocal = other.GetComponent<PlayerCtrlLocal>();
-                if (_vHumanLocal.isPlayerPuffed() && _vHumanLocal.isPlayerMoving())
+                PlayerCtrlLocal plLocal = other.GetComponent<PlayerCtrlLocal>();
+                if (plLocal.isPlayerPuffed() && plLocal.isPlayerMoving())
                 {
                     DestroyObject();
                 }
