@@ -1,7 +1,7 @@
 using UnityEngine;
 using Unity.Netcode;
 
-// Вторая часть игрока: бросок предмета на остальных клиентах
+// Игрок: бросок предмета на остальных клиентах
 public partial class PlayerCtrl
 {
     // Бросок в цель
