@@ -253,7 +253,7 @@ public class CakePartyManagerLocal : MonoBehaviour
 
     public void ThrowHatAccidently()
     {
-        // Each axis is -1, 0 or 1, giving a diagonal or axis direction scaled by 5000 to 29000; it
+        // Each axis is -1, 0 or 1, giving a diagonal or axis torque scaled by 5000 to 29000; it
         // can also be zero.
         Vector3 throwTorque = new Vector3(Random.Range(-1, 2), Random.Range(-1, 2), Random.Range(-1, 2)) * Random.Range(5, 30) * 1000 ;
         Vector3 throwDirection = new Vector3(Random.Range(-1, 2), Random.Range(-1, 2), Random.Range(-1, 2));
